@@ -656,7 +656,7 @@ namespace bgapi2_capture_cs
                         {
                             // Function to lock, insert into buffer, and unlock
 
-                            if (modelInfo.ModelType == Dravator.Predictor.ModelType.ANOMALYDETECTION)
+                            if (modelInfo.ModelType == Dravator.Predictor.ModelType.AnomalyDetection)
                             {
                                 addresult("[Anomaly] Result:" + predictInfo.anomalydetectionInfo.Name + " [" + Math.Round(predictInfo.anomalydetectionInfo.Score, 2, MidpointRounding.AwayFromZero) + "%]");
                                 // A frame enters the history only on a transition into "target
@@ -685,7 +685,7 @@ namespace bgapi2_capture_cs
                                     flag_detect = false;
                                 }
                             }
-                            else if (modelInfo.ModelType == Dravator.Predictor.ModelType.CLASSIFICATION)
+                            else if (modelInfo.ModelType == Dravator.Predictor.ModelType.Classification)
                             {
                                 addresult("[Classification] Result:" + predictInfo.classificationInfo.Name + " [" + Math.Round(predictInfo.classificationInfo.Prob, 2, MidpointRounding.AwayFromZero) + "%]");
                                 if (predictInfo.classificationInfo.Name == target)
@@ -705,7 +705,7 @@ namespace bgapi2_capture_cs
                                     flag_detect = false;
                                 }
                             }
-                            else if (modelInfo.ModelType == Dravator.Predictor.ModelType.OBJECTDETECTION)
+                            else if (modelInfo.ModelType == Dravator.Predictor.ModelType.ObjectDetection)
                             {
                                 addresult("[ObjectDetection] Detected items:" + predictInfo.objectdetectionInfo.Size);
                                 foreach (Dravator.Predictor.ObjectDetectionItem res in predictInfo.objectdetectionInfo.ResultList)
@@ -731,7 +731,7 @@ namespace bgapi2_capture_cs
                                     flag_detect = false;
                                 }
                             }
-                            else if (modelInfo.ModelType == Dravator.Predictor.ModelType.ORIENTEDOBJECTDETECTION)
+                            else if (modelInfo.ModelType == Dravator.Predictor.ModelType.OrientedObjectDetection)
                             {
                                 addresult("[OrientedObjectDetection] Detected items:" + predictInfo.orientedobjectdetectionInfo.Size);
                                 foreach (Dravator.Predictor.OrientedObjectDetectionItem res in predictInfo.orientedobjectdetectionInfo.ResultList)
@@ -755,7 +755,7 @@ namespace bgapi2_capture_cs
                                     flag_detect = false;
                                 }
                             }
-                            else if (modelInfo.ModelType == Dravator.Predictor.ModelType.SEGMENTATION)
+                            else if (modelInfo.ModelType == Dravator.Predictor.ModelType.Segmentation)
                             {
                                 addresult("[Segmentation] Detected items:" + predictInfo.segmentationInfo.CategorySize);
                                 foreach (Dravator.Predictor.AisvCategoryItem res in predictInfo.segmentationInfo.CategoryList)
@@ -1906,10 +1906,10 @@ namespace bgapi2_capture_cs
                 }
                 else // other pixel format -> Mono8
                 {
-                    // Any other format is forced to Mono8. The local cam_pixelformat still holds
-                    // the old name, so the palette block below uses the string read before the
-                    // change.
+                    // Any other format is forced to Mono8, and cam_pixelformat follows it, so
+                    // copybuf copies the frames and the palette block below runs.
                     mDevice.RemoteNodeList["PixelFormat"].Value = "Mono8";
+                    cam_pixelformat = "Mono8";
                     image_datasize = (UInt32)(cam_width * cam_height); // Bytes = number of pixels
                     currentimage = new Bitmap(cam_width, cam_height,
                         PixelFormat.Format8bppIndexed); // Create currentimage for capturing
@@ -2310,7 +2310,7 @@ namespace bgapi2_capture_cs
                 predict.LoadModel(aimodelname, true, 0);
                 if (predict.CheckSession())
                 {
-                    predict.GetModelInfo(ref modelInfo);
+                    predict.GetModelInfo(out modelInfo);
 
                     // The model type decides which branch of predictbuf formats results.
                     label_modelinfo.Text = modelInfo.ModelType.ToString();
@@ -2327,12 +2327,12 @@ namespace bgapi2_capture_cs
                     // Per-class thresholds and the target selection exist only for these three
                     // model types. For anomaly and segmentation models the controls stay disabled,
                     // and target keeps its previous value.
-                    if (modelInfo.ModelType == Dravator.Predictor.ModelType.CLASSIFICATION || modelInfo.ModelType == Dravator.Predictor.ModelType.OBJECTDETECTION || modelInfo.ModelType == Dravator.Predictor.ModelType.ORIENTEDOBJECTDETECTION)
+                    if (modelInfo.ModelType == Dravator.Predictor.ModelType.Classification || modelInfo.ModelType == Dravator.Predictor.ModelType.ObjectDetection || modelInfo.ModelType == Dravator.Predictor.ModelType.OrientedObjectDetection)
                     {
                         numericUpDown_classthresholdvalue.Enabled = true;
                         comboBox_classthreshold.Enabled = true;
                         Dravator.Predictor.AisvCategoryInfo categoryinfo = new Dravator.Predictor.AisvCategoryInfo();
-                        predict.GetCategoryInfo(ref categoryinfo);
+                        predict.GetCategoryInfo(out categoryinfo);
                         for (int i = 0; i < categoryinfo.Size; i++)
                         {
                             // classlist is keyed by category name, so Dictionary.Add throws on a
