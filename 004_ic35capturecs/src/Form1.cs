@@ -99,6 +99,7 @@ namespace ic35_capture_cs
         }
         private void closeformsInternal()
         {
+            Close();
         }
 
         /// <summary>
@@ -223,7 +224,7 @@ namespace ic35_capture_cs
                 {
                     try
                     {
-                        if (modelInfo.ModelType == Predictor.ModelType.AISV_MODELTYPE_ANOMALYDETECTION)
+                        if (modelInfo.ModelType == Predictor.ModelType.AnomalyDetection)
                         {
                             addresult("[Anomaly] Result:" + predictInfo.anomalydetectionInfo.Name + " [" + Math.Round(predictInfo.anomalydetectionInfo.Score, 2, MidpointRounding.AwayFromZero).ToString() + "%]");
                             if (predictInfo.anomalydetectionInfo.Name == target)
@@ -254,7 +255,7 @@ namespace ic35_capture_cs
                                 flag_detect = false;
                             }
                         }
-                        else if (modelInfo.ModelType == Predictor.ModelType.AISV_MODELTYPE_CLASSIFICATION)
+                        else if (modelInfo.ModelType == Predictor.ModelType.Classification)
                         {
                             addresult("[Classification] Result:" + predictInfo.classificationInfo.Name + " [" + Math.Round(predictInfo.classificationInfo.Prob, 2, MidpointRounding.AwayFromZero).ToString() + "%]");
                             this.BeginInvoke(new Action(() =>
@@ -294,7 +295,7 @@ namespace ic35_capture_cs
                                 flag_detect = false;
                             }
                         }
-                        else if (modelInfo.ModelType == Predictor.ModelType.AISV_MODELTYPE_OBJECTDETECTION)
+                        else if (modelInfo.ModelType == Predictor.ModelType.ObjectDetection)
                         {
                             addresult("[ObjectDetection] Detected items:" + predictInfo.objectdetectionInfo.Size.ToString());
                             foreach (Predictor.ObjectDetectionItem item in predictInfo.objectdetectionInfo.ResultList)
@@ -325,7 +326,7 @@ namespace ic35_capture_cs
                                 flag_detect = false;
                             }
                         }
-                        else if(modelInfo.ModelType == Predictor.ModelType.AISV_MODELTYPE_ORIENTEDOBJECTDETECTION)
+                        else if(modelInfo.ModelType == Predictor.ModelType.OrientedObjectDetection)
                         {
                             addresult("[OrientedObjectDetection] Detected items:" + predictInfo.orientedobjectdetectionInfo.Size.ToString());
                             foreach (Predictor.OrientedObjectDetectionItem item in predictInfo.orientedobjectdetectionInfo.ResultList)
@@ -355,7 +356,7 @@ namespace ic35_capture_cs
                                 flag_detect = false;
                             }
                         }
-                        else if (modelInfo.ModelType == Predictor.ModelType.AISV_MODELTYPE_SEGMENTATION)
+                        else if (modelInfo.ModelType == Predictor.ModelType.Segmentation)
                         {
                             addresult("[Segmentation] Detected items:" + predictInfo.segmentationInfo.CategorySize.ToString());
                             foreach (Predictor.AisvCategoryItem item in predictInfo.segmentationInfo.CategoryList)
@@ -595,7 +596,7 @@ namespace ic35_capture_cs
                 if (icImagingControl1.DeviceValid) icImagingControl1.LiveStart();
                 icImagingControl1.LiveDisplayZoomFactor = (float)0.98;
                 this.WindowState = FormWindowState.Maximized;
-                pictureBox_result.Size = new Size((int)((float)icImagingControl1.Width * 1.5), (int)((float)icImagingControl1.Height * 1.5));
+                pictureBox_result.Size = new System.Drawing.Size((int)((float)icImagingControl1.Width * 1.5), (int)((float)icImagingControl1.Height * 1.5));
             }
             catch (ICException ex)
             {
@@ -717,10 +718,10 @@ namespace ic35_capture_cs
             // message.
             if (filename.Contains("ditox"))
             {
-                Predictor.AisvErrorCode ret = predict.LoadModel(selectedItem, true, 0);
+                predict.LoadModel(selectedItem, true, 0);
                 if (predict.CheckSession()==true)
                 {
-                    predict.GetModelInfo(ref modelInfo);
+                    predict.GetModelInfo(out modelInfo);
                     label_modelinfo.Text = modelInfo.ModelType.ToString();
                     addlog("");
                     addlog("DravaTor Predicter Opened");
@@ -734,10 +735,10 @@ namespace ic35_capture_cs
                     categorylist.Clear();
                     categoryfontlist.Clear();
 
-                    if (modelInfo.ModelType == Predictor.ModelType.AISV_MODELTYPE_CLASSIFICATION ||
-                        modelInfo.ModelType == Predictor.ModelType.AISV_MODELTYPE_OBJECTDETECTION ||
-                        modelInfo.ModelType == Predictor.ModelType.AISV_MODELTYPE_ORIENTEDOBJECTDETECTION || 
-                        modelInfo.ModelType == Predictor.ModelType.AISV_MODELTYPE_SEGMENTATION)
+                    if (modelInfo.ModelType == Predictor.ModelType.Classification ||
+                        modelInfo.ModelType == Predictor.ModelType.ObjectDetection ||
+                        modelInfo.ModelType == Predictor.ModelType.OrientedObjectDetection || 
+                        modelInfo.ModelType == Predictor.ModelType.Segmentation)
                     {
                         numericUpDown_classthresholdvalue.Enabled = true;
                         comboBox_classthreshold.Enabled = true;
@@ -747,7 +748,7 @@ namespace ic35_capture_cs
                         //AISV_MODELTYPE_OBJECTDETECTION			検出物体の分類ラベルのカテゴリ情報
                         //AISV_MODELTYPE_ORIENTEDOBJECTDETECTION	検出物体の分類ラベルのカテゴリ情報
                         //AISV_MODELTYPE_SEGMENTATION				分類ラベルのカテゴリ情報と描画色
-                        predict.GetCategoryInfo(ref categoryInfo);
+                        predict.GetCategoryInfo(out categoryInfo);
 
                         // Category names are dictionary keys, so two categories with the same name
                         // would make Add throw.
