@@ -355,6 +355,7 @@ namespace bgapi2_capture_cs
             this.comboBox_classthreshold.Size = new System.Drawing.Size(195, 20);
             this.comboBox_classthreshold.TabIndex = 34;
             this.comboBox_classthreshold.TextChanged += new System.EventHandler(this.comboBox_classthreshold_TextChanged);
+            this.comboBox_classthreshold.SelectedIndexChanged += new System.EventHandler(this.comboBox_classthreshold_TextChanged);
             this.comboBox_classthreshold.MouseWheel += new System.Windows.Forms.MouseEventHandler(this.comboBox_classthreshold_MouseWheel);
             // 
             // label_predicttime

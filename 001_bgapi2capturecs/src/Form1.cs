@@ -1350,7 +1350,8 @@ namespace bgapi2_capture_cs
         {
             try
             {
-                for (int i = 0; i < systemList.Count; i++)
+                // systemList is null when Form1_Load closed the form before listing systems.
+                for (int i = 0; systemList != null && i < systemList.Count; i++)
                 {
                     for (int j = 0; j < mSystem[i].Interfaces.Count; j++) // Repeat the number of interface
                     {

@@ -203,6 +203,7 @@ namespace ic35_capture_cs
             this.comboBox_classthreshold.Size = new System.Drawing.Size(116, 24);
             this.comboBox_classthreshold.TabIndex = 41;
             this.comboBox_classthreshold.TextChanged += new System.EventHandler(this.comboBox_classthreshold_TextChanged);
+            this.comboBox_classthreshold.SelectedIndexChanged += new System.EventHandler(this.comboBox_classthreshold_TextChanged);
             this.comboBox_classthreshold.MouseWheel += new System.Windows.Forms.MouseEventHandler(this.comboBox_classthreshold_MouseWheel);
             // 
             // label_predicttime
