@@ -122,6 +122,7 @@ namespace BGAPI2
     {
         private readonly List<byte[]> frames = new List<byte[]>();
         private readonly object sync = new object();
+        private DateTime nextFrameTime;
         private int pendingTriggers, nextFrame;
         private bool acquiring;
         private Thread worker;
@@ -165,8 +166,6 @@ namespace BGAPI2
             NodeList.Integer("GevDeviceIPAddress", 0x7F000002); // 127.0.0.2
             NodeList.Integer("GevDeviceSubnetMask", 0xFF000000);
         }
-
-        private DateTime nextFrameTime;
 
         public string Model { get; }
         public string SerialNumber { get; }

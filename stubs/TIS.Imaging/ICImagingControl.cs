@@ -89,7 +89,7 @@ namespace TIS.Imaging
 
     public class ICImagingControl : UserControl, ISupportInitialize
     {
-        public const string DeviceName = "StandIn Camera";
+        private const string DeviceName = "StandIn Camera";
         private Thread live;
         private volatile bool running;
         private readonly object shownLock = new object();

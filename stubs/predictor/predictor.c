@@ -407,14 +407,13 @@ static void line(CImage *image, double x0, double y0, double x1, double y1, CCol
         paint(image, (int)lround(x0 + (x1 - x0) * s / steps), (int)lround(y0 + (y1 - y0) * s / steps), color, 0);
 }
 
-static void blend_mask(CImage *image, const CImage *mask, int onValue, CColor color, const CCategoryInfo *cats)
+/* Blends each mask pixel whose value v is in 1..size-1 with palette[v]. */
+static void blend_mask(CImage *image, const CImage *mask, const CColor *palette, int size)
 {
     if (!mask->data || mask->w != image->w || mask->h != image->h) return;
     for (int i = 0; i < image->w * image->h; i++) {
         int v = mask->data[i];
-        if (!v || (onValue && v != onValue)) continue;
-        if (!onValue && v > cats->Size) continue;
-        paint(image, i % image->w, i / image->w, onValue ? color : cats->List[v - 1].Color, 1);
+        if (v > 0 && v < size) paint(image, i % image->w, i / image->w, palette[v], 1);
     }
 }
 
@@ -428,6 +427,7 @@ CImage API(VisualizeResult)(Predictor *p, const CImage *image, const CPredictInf
     out.data = malloc(size ? size : 1);
     memcpy(out.data, image->data, size);
     if (!p->loaded) return out;
+    CColor palette[256] = { { 0 } };
     switch (p->info.ModelType) {
     case CLASSIFICATION: {
         int border = image->w < image->h ? image->w / 40 + 2 : image->h / 40 + 2;
@@ -438,10 +438,12 @@ CImage API(VisualizeResult)(Predictor *p, const CImage *image, const CPredictInf
         break;
     }
     case ANOMALYDETECTION:
-        blend_mask(&out, &info->ano.Mask, 255, p->categories.Size > 1 ? p->categories.List[1].Color : info->ano.Color, NULL);
+        palette[255] = p->categories.Size > 1 ? p->categories.List[1].Color : info->ano.Color;
+        blend_mask(&out, &info->ano.Mask, palette, 256);
         break;
     case SEGMENTATION:
-        blend_mask(&out, &info->seg.Mask, 0, info->cls.Color, &p->categories);
+        for (int k = 0; k < p->categories.Size && k < 255; k++) palette[k + 1] = p->categories.List[k].Color;
+        blend_mask(&out, &info->seg.Mask, palette, p->categories.Size + 1);
         break;
     case OBJECTDETECTION:
         for (int k = 0; k < info->obj.Size && k < MAX_ITEMS; k++) {

@@ -24,7 +24,7 @@ namespace Dravator.Tests
 
         static Ui()
         {
-            TestData.Model("Classification"); // runs TestData's set-up: the current directory
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TestData).TypeHandle); // the current directory
             // The programs name their folders as BaseDirectory + "model", as a program's own
             // domain gives it with a closing separator; the test host's domain lacks it.
             string appBase = AppDomain.CurrentDomain.BaseDirectory;
