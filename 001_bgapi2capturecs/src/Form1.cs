@@ -158,9 +158,11 @@ namespace bgapi2_capture_cs
                     if (e.SubItem.Text.Contains(categorylist[z]))
                     {
                         TextRenderer.DrawText(e.Graphics, e.SubItem.Text, ResultBox.Font, e.Bounds.Location, categoryfontlist[z]);
-                        break;
+                        return;
                     }
                 }
+                // A line that names no category is drawn in black.
+                TextRenderer.DrawText(e.Graphics, e.SubItem.Text, ResultBox.Font, e.Bounds.Location, Color.Black);
             }
         }
 
@@ -2358,6 +2360,7 @@ namespace bgapi2_capture_cs
                 else
                 {
                     predict.Dispose();
+                    predict = new Dravator.Predictor();
                     addlog("Error: Faild DravaTor Predicter Loading");
                 }
             }

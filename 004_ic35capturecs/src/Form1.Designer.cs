@@ -262,7 +262,7 @@ namespace ic35_capture_cs
             // 
             // label_Judgement
             // 
-            this.label_Judgement.Anchor = System.Windows.Forms.AnchorStyles.Right;
+            this.label_Judgement.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
             this.label_Judgement.AutoSize = true;
             this.label_Judgement.Font = new System.Drawing.Font("MS UI Gothic", 48F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
             this.label_Judgement.Location = new System.Drawing.Point(704, 42);

@@ -257,6 +257,7 @@ namespace ic35_capture_cs
                         }
                         else if (modelInfo.ModelType == Predictor.ModelType.Classification)
                         {
+                            string_Judgement = predictInfo.classificationInfo.Name + " [" + Math.Round(predictInfo.classificationInfo.Prob, 2, MidpointRounding.AwayFromZero).ToString() + "%]";
                             addresult("[Classification] Result:" + predictInfo.classificationInfo.Name + " [" + Math.Round(predictInfo.classificationInfo.Prob, 2, MidpointRounding.AwayFromZero).ToString() + "%]");
                             this.BeginInvoke(new Action(() =>
                             {
@@ -268,19 +269,11 @@ namespace ic35_capture_cs
                                 }
                             }));
 
-                            // string_Judgement is set after addresult has been queued, so the
-                            // label can still show the previous verdict when that delegate runs.
-                            string_Judgement = predictInfo.classificationInfo.Name + " [" + Math.Round(predictInfo.classificationInfo.Prob, 2, MidpointRounding.AwayFromZero).ToString() + "%]";
-
                             // Only a frame still locked by copybuf is saved. The save folder comes
                             // from the class name, so only classes named ok or ng go to the OK and
                             // NG folders.
                             if (check_saveimage.Checked && imagelock)
                                 SaveImageBasedOnJudgement((Bitmap)currentimage.Clone(), predictInfo.classificationInfo.Name, Math.Round(predictInfo.classificationInfo.Prob, 2, MidpointRounding.AwayFromZero).ToString());
-
-                            // Clearing the lock here lets copybuf accept the next frame, and only
-                            // classification results do this.
-                            imagelock = false;
 
                             if (predictInfo.classificationInfo.Name == target)
                             {
@@ -402,9 +395,8 @@ namespace ic35_capture_cs
         private void copybuf(IFrameQueueBuffer buffer)
         {
             if (flag_closing == true) return;
-            // imagelock is set when a frame is taken and cleared only after a classification
-            // result, so while it is set, new frames are dropped here. With other model types it
-            // stays set and no more frames pass this point.
+            // imagelock is set when a frame is taken and cleared when its prediction has finished,
+            // so while it is set, new frames are dropped here.
             if (imagelock == true) return;
 
             // The 1 ms TryEnter drops a frame when another thread is already copying one, instead
@@ -424,6 +416,7 @@ namespace ic35_capture_cs
                 }
                 finally
                 {
+                    imagelock = false;
                     if (rwLock.IsWriteLockHeld)
                     {
                         rwLock.ExitWriteLock();
@@ -511,10 +504,10 @@ namespace ic35_capture_cs
                             copybuf(buffercopy);
                         }
                     }
-                });
+                }).ContinueWith(task => icImagingControl1.Sink.QueueBuffer(buffer));
             }
-            // Every buffer is returned with SkipReQueue, so the sink's queue of 5 buffers is never
-            // refilled by this handler; the frame data is read later on a Task.Run thread.
+            // Every buffer is returned with SkipReQueue, because the frame data is read later on a
+            // Task.Run thread, which hands the buffer back to the sink when it is done.
             return FrameQueuedResult.SkipReQueue;
         }
 
@@ -775,6 +768,7 @@ namespace ic35_capture_cs
                 else
                 {
                     predict.Dispose();
+                    predict = new Predictor();
                     addlog("Error: Faild DravaTor Predicter Loading");
                 }
             }

@@ -38,7 +38,8 @@ namespace TIS.Imaging
     }
 
     /// A frame queue of n buffers. Each frame fills a free buffer and goes to the callback;
-    /// ReQueue frees the buffer again, SkipReQueue keeps it out until the next LiveStart.
+    /// ReQueue frees the buffer again, SkipReQueue keeps it out until the program hands it back
+    /// with QueueBuffer (or the next LiveStart).
     public class FrameQueueSink
     {
         private readonly Func<IFrameQueueBuffer, FrameQueuedResult> callback;
@@ -58,6 +59,8 @@ namespace TIS.Imaging
                 buffers = Enumerable.Range(0, count).Select(i => new FrameBuffer(width, height)).ToArray();
             foreach (FrameBuffer buffer in buffers) buffer.Free = true;
         }
+
+        public void QueueBuffer(IFrameQueueBuffer buffer) { ((FrameBuffer)buffer).Free = true; }
 
         /// Drops the frame when no buffer is free.
         internal void Deliver(byte[] bgra)

@@ -42,7 +42,21 @@ namespace Dravator.Tests
         }
 
         ListView Log { get { return Ui.Get<ListView>(form, "LogBox"); } }
+        ListView Results { get { return Ui.Get<ListView>(form, "ResultBox"); } }
         BGAPI2.Device Device { get { return Ui.Get<BGAPI2.Device>(form, "mDevice"); } }
+
+        /// Whether the result list's owner-draw handler draws anything for this line.
+        bool Drawn(string line)
+        {
+            ListViewItem item = Results.Items.Cast<ListViewItem>().First(i => i.Text == line);
+            using (var bitmap = new Bitmap(300, 20))
+            using (var g = Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                Ui.Call(form, "ResultBox_DrawSubItem", Results, new DrawListViewSubItemEventArgs(g, new Rectangle(0, 0, 300, 20), item, item.SubItems[0], item.Index, 0, Results.Columns[0], 0));
+                return Enumerable.Range(0, 300 * 20).Any(i => bitmap.GetPixel(i % 300, i / 300).ToArgb() != Color.White.ToArgb());
+            }
+        }
 
         public void Dispose()
         {
@@ -83,12 +97,15 @@ namespace Dravator.Tests
         [Fact] // job 2
         public void LoadModelShowsItsInfoAndClasses()
         {
-            Ui.Models(("a.ditox", Ui.Classification), ("b.ditir", "x"));
+            Ui.Models(("a.ditox", Ui.Classification), ("b.ditir", "x"), ("bad.ditox", "type=Nonsense\n"));
             Start();
             var models = Ui.Get<ComboBox>(form, "comboBox_modelpath");
             models.SelectedIndex = models.Items.IndexOf("b.ditir");
             Ui.Click(form, "button_modelload");
             Assert.Equal("Please select *.ditox file", Ui.Lines(Log).Last());
+            models.SelectedIndex = models.Items.IndexOf("bad.ditox");
+            Ui.Click(form, "button_modelload");
+            Assert.Equal("Error: Faild DravaTor Predicter Loading", Ui.Lines(Log).Last());
 
             models.SelectedIndex = models.Items.IndexOf("a.ditox");
             Ui.Click(form, "button_modelload");
@@ -104,21 +121,37 @@ namespace Dravator.Tests
         [Fact] // job 3
         public void OpenRunsEveryFrameThroughTheModel()
         {
-            Ui.Models(("classification.ditox", Ui.Classification));
+            Ui.Models(("classification.ditox", Ui.Classification), ("anomaly.ditox", "type=AnomalyDetection\ncategory=good,128,128,128,0\ncategory=flaw,255,0,0,0.05\n"));
             Start(colours: new[] { Ng });
             Ui.Click(form, "button_open");
             Assert.True(Ui.Said("Please Load AI Model First"));
 
+            var models = Ui.Get<ComboBox>(form, "comboBox_modelpath");
+            models.SelectedIndex = models.Items.IndexOf("classification.ditox");
             Ui.Click(form, "button_modelload");
             Ui.Get<ComboBox>(form, "comboBox_cam").SelectedIndex = 1; // U3V, RGB8
             Ui.Click(form, "button_open");
-            var results = Ui.Get<ListView>(form, "ResultBox");
-            Assert.True(Ui.WaitFor(() => Ui.Lines(results).Contains("[Classification] Result:NG [100%]")));
+            Assert.True(Ui.WaitFor(() => Ui.Lines(Results).Contains("[Classification] Result:NG [100%]")));
+            Assert.True(Drawn("[Classification] Result:NG [100%]"));
             Assert.True(Ui.WaitFor(() => form.Text.Contains("Stream[GoodFrames]:")));
             Assert.StartsWith("Predict processing time: ", Ui.Get<Label>(form, "label_predicttime").Text);
             Assert.Contains("PixelFormat:Changed -> BGR8", Ui.Lines(Log));
             Assert.Equal(Ng.ToArgb(), Ui.Get<Bitmap>(form, "currentimage").GetPixel(10, 10).ToArgb());
             Assert.Equal(Ng.ToArgb(), Ui.Get<Bitmap>(form, "predictimage").GetPixel(0, 0).ToArgb()); // the NG border
+
+            // Lines that name no class are drawn too: a black frame, under every class's threshold,
+            // and an anomaly model, whose names the class list does not hold.
+            Ui.Click(form, "button_close");
+            using (var black = TestData.Image(64, 48, Color.Black)) black.Save(Path.Combine(camera, "1.png"));
+            Ui.Click(form, "button_open");
+            Assert.True(Ui.WaitFor(() => Ui.Lines(Results).Contains("[Classification] Result: [0%]")));
+            Assert.True(Drawn("[Classification] Result: [0%]"));
+            Ui.Click(form, "button_close");
+            models.SelectedIndex = models.Items.IndexOf("anomaly.ditox");
+            Ui.Click(form, "button_modelload");
+            Ui.Click(form, "button_open");
+            Assert.True(Ui.WaitFor(() => Ui.Lines(Results).Any(l => l.StartsWith("[Anomaly] Result:"))));
+            Assert.True(Drawn(Ui.Lines(Results).First(l => l.StartsWith("[Anomaly] Result:"))));
         }
 
         [Theory] // each pixel-format branch of create_currentbitmap

@@ -33,6 +33,14 @@ namespace Dravator.Tests
         Label Judgement { get { return Ui.Get<Label>(form, "label_Judgement"); } }
         ICImagingControl Camera { get { return Ui.Get<ICImagingControl>(form, "icImagingControl1"); } }
 
+        /// A frame of one colour, handed to the program as the sink hands its buffers.
+        class Frame : IFrameQueueBuffer
+        {
+            readonly Color colour;
+            public Frame(Color colour) { this.colour = colour; }
+            public Bitmap CreateBitmapWrap() { return TestData.Image(64, 48, colour); }
+        }
+
         public void Dispose()
         {
             if (form != null && !form.IsDisposed) form.Close();
@@ -70,7 +78,8 @@ namespace Dravator.Tests
             Assert.True(Ui.WaitFor(() => Judgement.Text == judgement));
             Assert.Equal(folder == "OK" ? Color.Green : Color.Red, Judgement.ForeColor);
             Assert.True(Ui.WaitFor(() => Ui.Get<PictureBox>(form, "pictureBox_result").Image != null));
-            Assert.True(Ui.WaitFor(() => Directory.Exists(Path.Combine(Stills, folder)) && Directory.GetFiles(Path.Combine(Stills, folder), "*.bmp").Any()));
+            // more frames than the sink's 5 buffers
+            Assert.True(Ui.WaitFor(() => Directory.Exists(Path.Combine(Stills, folder)) && Directory.GetFiles(Path.Combine(Stills, folder), "*.bmp").Length > 8));
             using (var still = new Bitmap(Directory.GetFiles(Path.Combine(Stills, folder)).First()))
                 Assert.Equal((r, g, b), (still.GetPixel(5, 5).R, still.GetPixel(5, 5).G, still.GetPixel(5, 5).B));
         }
@@ -103,6 +112,11 @@ namespace Dravator.Tests
             Judgement.Text = "";
             Ui.WaitFor(() => false, 500);
             Assert.Equal("", Judgement.Text);
+            // the label shows the verdict of the frame just judged, not of the one before
+            Ui.Call(form, "copybuf", new Frame(Ng));
+            Ui.Call(form, "copybuf", new Frame(Ok));
+            Assert.Equal(("OK [100%]", Color.Green), (Judgement.Text, Judgement.ForeColor));
+            Assert.True(Judgement.Parent.ClientRectangle.Contains(Judgement.Bounds)); // still in view after its size changed
             Ui.Click(form, "button_open");
             Assert.False(Ui.Get<Button>(form, "button_modelload").Enabled);
             Assert.True(Ui.WaitFor(() => Judgement.Text == "OK [100%]"));
@@ -123,7 +137,7 @@ namespace Dravator.Tests
         [Fact] // job 24
         public void LoadAnotherModelTwice()
         {
-            Ui.Models(("a.ditox", Ui.Classification), ("b.ditir", "x"), ("c.ditox", "type=ObjectDetection\ncategory=part,255,0,0,0.5\n"));
+            Ui.Models(("a.ditox", Ui.Classification), ("b.ditir", "x"), ("c.ditox", "type=ObjectDetection\ncategory=part,255,0,0,0.5\n"), ("d.ditox", "type=Nonsense\n"));
             Start(Ok);
             var models = Ui.Get<ComboBox>(form, "comboBox_modelpath");
             var predict = new Func<Predictor>(() => Ui.Get<Predictor>(form, "predict"));
@@ -133,11 +147,18 @@ namespace Dravator.Tests
             models.SelectedIndex = models.Items.IndexOf("c.ditox");
             Ui.Click(form, "button_modelload");
             Assert.Equal("ObjectDetection", Ui.Get<Label>(form, "label_modelinfo").Text);
+            Ui.WaitFor(() => false, 500); // frames go through the object detection model
+            models.SelectedIndex = models.Items.IndexOf("d.ditox");
+            Ui.Click(form, "button_modelload");
+            Assert.False(predict().CheckSession());
+            Ui.WaitFor(() => false, 800); // frames go through the failed load, more than the sink has buffers
             models.SelectedIndex = models.Items.IndexOf("a.ditox");
             Ui.Click(form, "button_modelload");
             Assert.True(predict().CheckSession());
             Assert.Equal("Classification", Ui.Get<Label>(form, "label_modelinfo").Text);
             Assert.Equal(new[] { "OK", "NG" }, Ui.Get<ComboBox>(form, "comboBox_classthreshold").Items.Cast<string>());
+            Judgement.Text = "";
+            Assert.True(Ui.WaitFor(() => Judgement.Text == "OK [100%]"));
         }
 
         [Fact] // job 25
