@@ -626,7 +626,10 @@ namespace bgapi2_capture_cs
                         QueryPerformanceCounter(ref end);
 
                         aisimage_result = predict.VisualizeResult(aisimage_source, predictInfo, true);
+                        Bitmap previousimage = predictimage;
                         predictimage = predict.ConvertImageToBitmap(aisimage_result);
+                        // The previous prediction is released unless the history still holds it.
+                        if (Array.IndexOf(resultsimage, previousimage) == -1) { previousimage?.Dispose(); }
 
                     }
                     finally
@@ -811,21 +814,23 @@ namespace bgapi2_capture_cs
                         // lock bits of current image from buffer
                         BitmapData bmpData =
                         currentimage.LockBits(mainPicbox, ImageLockMode.ReadWrite, currentimage.PixelFormat);
+                        // Bitmap rows are padded to a multiple of 4 bytes, so frames are copied row by row.
+                        UInt32 row = image_datasize / (UInt32)bmpData.Height;
 
                         if (cam_pixelformat.Contains("Mono8")) // Mono case
                         {
-                            CopyMemory(bmpData.Scan0, pData.MemPtr, image_datasize);
+                            for (int y = 0; y < bmpData.Height; y++) { CopyMemory(bmpData.Scan0 + y * bmpData.Stride, pData.MemPtr + y * (int)row, row); }
                             currentimage.Palette = image_pal; // Pallet to grayscale
                         }
                         else if (cam_pixelformat.Contains("BGR") || cam_pixelformat.Contains("RGB"))
                         {
-                            CopyMemory(bmpData.Scan0, pData.MemPtr, image_datasize);
+                            for (int y = 0; y < bmpData.Height; y++) { CopyMemory(bmpData.Scan0 + y * bmpData.Stride, pData.MemPtr + y * (int)row, row); }
                         }
                         else if (cam_pixelformat.Contains("Bayer") && cam_pixelformat.Contains("8"))
                         {
                             // Transform bayer pixel format to BRG8 format for Bitmap
                             BGAPI2.Image transformimage = imgProcessor.CreateTransformedImage(mImage[mImageKey[pData.Id]], "BGR8");
-                            CopyMemory(bmpData.Scan0, transformimage.Buffer, image_datasize);
+                            for (int y = 0; y < bmpData.Height; y++) { CopyMemory(bmpData.Scan0 + y * bmpData.Stride, transformimage.Buffer + y * (int)row, row); }
                             transformimage.Release();
                         }
                         // unlock bits of current image from buffer
@@ -975,7 +980,8 @@ namespace bgapi2_capture_cs
                 string[] extensions = { ".ditox", ".ditir" };
 
                 // Find AI filename that matches above extensions at model folder
-                filepaths = Directory.EnumerateFiles(modelpath, "*.*", SearchOption.AllDirectories)
+                // A missing model folder lists no models.
+                filepaths = (Directory.Exists(modelpath) ? Directory.EnumerateFiles(modelpath, "*.*", SearchOption.AllDirectories) : new string[0])
                      .Where(file => extensions.Contains(Path.GetExtension(file))).ToList();
 
                 // Exact the filenames from path
@@ -1238,7 +1244,10 @@ namespace bgapi2_capture_cs
                             Thread.Yield();
                         }
 
+                        // Waits for a frame still in copybuf, as button_close_Click does.
+                        rwLock.EnterWriteLock();
                         release_Buffer();
+                        rwLock.ExitWriteLock();
 
                         if (mDevice != null)
                         {
@@ -1285,6 +1294,8 @@ namespace bgapi2_capture_cs
                     }
 
                     mDataStream.UnregisterNewBufferEvent(); // Remove new buffer event
+                    // The handler is added again at each open, so it is taken off here.
+                    mDataStream.NewBufferEvent -= new BGAPI2.Events.DataStreamEventControl.NewBufferEventHandler(this.mDataStream_NewBufferEvent);
                     mDataStream.RegisterNewBufferEvent(BGAPI2.Events.EventMode.UNREGISTERED); // Reset event mode
 
                 }
@@ -1421,19 +1432,24 @@ namespace bgapi2_capture_cs
                 }
                 addlog("Stop Capturing");
 
-                while (bufferList.AwaitDeliveryCount != 0 && rwLock.IsWriteLockHeld && predictLock.IsWriteLockHeld && resultLock.IsWriteLockHeld)
+                while (bufferList.AwaitDeliveryCount != 0)
                 {
                     // Wait delivery of all buffers
                     Thread.Yield();
                 }
 
+                // A frame still in copybuf holds rwLock (and predictLock and resultLock inside it),
+                // so taking it waits for that frame before its buffers and bitmaps are released.
+                rwLock.EnterWriteLock();
                 release_Buffer();
+                rwLock.ExitWriteLock();
 
                 if (mDevice != null)
                 {
                     if (mDevice.IsOpen)
                     {
                         mDevice.UnregisterDeviceEvent(); // Remove BGAPI2 Device Event
+                        mDevice.DeviceEvent -= new BGAPI2.Events.DeviceEventControl.DeviceEventHandler(mDevice_DeviceEvent); // added again at the next open
                         mDevice.RegisterDeviceEvent(BGAPI2.Events.EventMode.UNREGISTERED); // Reset event mode
                         mDevice.Close(); // Close BGAPI2 Device
                     }

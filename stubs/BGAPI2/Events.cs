@@ -33,7 +33,7 @@ namespace BGAPI2.Events
         private EventMode mode;
 
         public void RegisterPnPEvent(EventMode mode) { this.mode = mode; }
-        public void UnregisterPnPEvent() { mode = EventMode.UNREGISTERED; PnPEvent = null; }
+        public void UnregisterPnPEvent() { mode = EventMode.UNREGISTERED; }
 
         internal void RaisePnP(PnPEventArgs e)
         {
@@ -49,10 +49,11 @@ namespace BGAPI2.Events
         internal EventMode DeviceEventMode { get; private set; }
 
         public void RegisterDeviceEvent(EventMode mode) { DeviceEventMode = mode; }
-        public void UnregisterDeviceEvent() { DeviceEventMode = EventMode.UNREGISTERED; DeviceEvent = null; }
+        public void UnregisterDeviceEvent() { DeviceEventMode = EventMode.UNREGISTERED; }
     }
 
     /// New-buffer events of a data stream; raised only while registered with EVENT_HANDLER.
+    /// Unregistering stops the events; each handler stays added until the program removes it.
     public class DataStreamEventControl
     {
         public delegate void NewBufferEventHandler(object sender, NewBufferEventArgs e);
@@ -60,7 +61,7 @@ namespace BGAPI2.Events
         private EventMode mode;
 
         public void RegisterNewBufferEvent(EventMode mode) { this.mode = mode; }
-        public void UnregisterNewBufferEvent() { mode = EventMode.UNREGISTERED; NewBufferEvent = null; }
+        public void UnregisterNewBufferEvent() { mode = EventMode.UNREGISTERED; }
 
         internal bool RaiseNewBuffer(Buffer buffer)
         {

@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using bgapi2_capture_cs;
 using Xunit;
@@ -56,6 +58,14 @@ namespace Dravator.Tests
                 Ui.Call(form, "ResultBox_DrawSubItem", Results, new DrawListViewSubItemEventArgs(g, new Rectangle(0, 0, 300, 20), item, item.SubItems[0], item.Index, 0, Results.Columns[0], 0));
                 return Enumerable.Range(0, 300 * 20).Any(i => bitmap.GetPixel(i % 300, i / 300).ToArgb() != Color.White.ToArgb());
             }
+        }
+
+        /// Whether a thread other than this one holds the lock for writing.
+        static bool Held(ReaderWriterLockSlim rwLock)
+        {
+            if (!rwLock.TryEnterReadLock(0)) return true;
+            rwLock.ExitReadLock();
+            return false;
         }
 
         public void Dispose()
@@ -137,7 +147,15 @@ namespace Dravator.Tests
             Assert.StartsWith("Predict processing time: ", Ui.Get<Label>(form, "label_predicttime").Text);
             Assert.Contains("PixelFormat:Changed -> BGR8", Ui.Lines(Log));
             Assert.Equal(Ng.ToArgb(), Ui.Get<Bitmap>(form, "currentimage").GetPixel(10, 10).ToArgb());
-            Assert.Equal(Ng.ToArgb(), Ui.Get<Bitmap>(form, "predictimage").GetPixel(0, 0).ToArgb()); // the NG border
+            var predictLock = Ui.Get<ReaderWriterLockSlim>(form, "predictLock");
+            predictLock.EnterReadLock(); // as the prediction view reads it
+            try { Assert.Equal(Ng.ToArgb(), Ui.Get<Bitmap>(form, "predictimage").GetPixel(0, 0).ToArgb()); } // the NG border
+            finally { predictLock.ExitReadLock(); }
+            // each prediction's bitmap is released once the next one replaces it (NG is no target, so
+            // the history holds none of them)
+            Bitmap earlier = Ui.Get<Bitmap>(form, "predictimage");
+            Assert.True(Ui.WaitFor(() => Ui.Get<Bitmap>(form, "predictimage") != earlier));
+            Assert.Throws<ArgumentException>(() => earlier.Width);
 
             // Lines that name no class are drawn too: a black frame, under every class's threshold,
             // and an anomaly model, whose names the class list does not hold.
@@ -181,6 +199,17 @@ namespace Dravator.Tests
             Ui.Get<ListView>(form, "ResultBox").Items.Clear();
             Ui.Click(form, "button_open");
             Assert.True(Ui.WaitFor(() => Ui.Lines(Ui.Get<ListView>(form, "ResultBox")).Any(l => l.StartsWith("[Classification]"))));
+            var handlers = (Delegate)typeof(BGAPI2.Events.DataStreamEventControl).GetField("NewBufferEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Ui.Get<BGAPI2.DataStream>(form, "mDataStream"));
+            Assert.Single(handlers.GetInvocationList()); // each frame is handled once after reopening
+
+            // Close waits for a frame still being copied and predicted before releasing its buffers.
+            Ui.Click(form, "button_close");
+            using (var large = TestData.Image(1600, 1200, Ok)) large.Save(Path.Combine(camera, "0.png"));
+            Ui.Click(form, "button_open");
+            var rwLock = Ui.Get<ReaderWriterLockSlim>(form, "rwLock");
+            Assert.True(Ui.WaitFor(() => Held(rwLock)));
+            Ui.Click(form, "button_close");
+            Assert.False(Held(rwLock));
         }
 
         [Fact] // job 5
