@@ -833,6 +833,7 @@ namespace Dravator
                     if (image.Data == null)
                     {
                         Console.WriteLine("Data is NULL, Please Check Your Input.");
+                        predictInfo.predict_status = AisvStatus.AisvEmptyData;
                         return predictInfo;
                     }
 
@@ -858,7 +859,13 @@ namespace Dravator
                         c_predictInfo = (CPredictInfo)Marshal.PtrToStructure(c_predictInfo_ptr_init, typeof(CPredictInfo));
                         predictInfo = ConvertCPredictInfo2PredictInfo(c_predictInfo);
 
-                        this.FreePredictInfo(c_predictInfo);
+                        // The masks were allocated by the native library, which releases them.
+                        free_predictinfo(c_predictInfo_ptr_init);
+                    }
+                    else
+                    {
+                        // A failed native predict is reported as such, not as an empty success.
+                        predictInfo.predict_status = AisvStatus.AisvNotLoaded;
                     }
 
                     // This frees the input pixel buffer that ConvertImage2CImage allocated. It
@@ -914,7 +921,7 @@ namespace Dravator
                 AisvImage image_out = ConvertCImage2Image(c_image_out);
 
                 this.FreeImage(c_image);
-                this.FreeImage(c_image_out);
+                this.FreeNativeImage(c_image_out);
                 this.FreePredictInfo(c_predictInfo);
 
                 Marshal.FreeHGlobal(c_image_ptr_init);
@@ -1012,7 +1019,7 @@ namespace Dravator
                 // null Data, which is how a failed read shows.
                 CImage c_image = read_image(m_PredictWrapper, strImgPath);
                 AisvImage image = ConvertCImage2Image(c_image);
-                this.FreeImage(c_image);
+                this.FreeNativeImage(c_image);
                 return image;
             }
             return new AisvImage();
@@ -1119,7 +1126,7 @@ namespace Dravator
                 // The depth is passed as its number: 0 for Uint8, 1 for Uint16.
                 var cimage = create_empty_image(width, height, channel, (int)depth);
                 AisvImage image = ConvertCImage2Image(cimage);
-                this.FreeImage(cimage);
+                this.FreeNativeImage(cimage);
                 return image;
             }
             return new AisvImage(); ;
@@ -1157,10 +1164,10 @@ namespace Dravator
             image.Width = cImage.w;
             image.Height = cImage.h;
             image.Channel = cImage.c;
-            // This assumes one byte per value and tightly packed rows. A 640x480 three-channel
-            // image copies 640*480*3 = 921,600 bytes. The native buffer is only read here, and
-            // releasing it stays with the caller.
-            int nLen = image.Width * image.Height * image.Channel;
+            // Rows are tightly packed, with two bytes per value for a Uint16 image. A 640x480
+            // three-channel 8-bit image copies 640*480*3 = 921,600 bytes. The native buffer is only
+            // read here, and releasing it stays with the caller.
+            int nLen = image.Width * image.Height * image.Channel * (cImage.imageDepth == ImageDepth.ImageDepthUint16 ? 2 : 1);
             byte[] byteData = new byte[nLen];
             Marshal.Copy(cImage.data, byteData, 0, nLen);
             image.Data = byteData;
@@ -1200,6 +1207,15 @@ namespace Dravator
                 Marshal.FreeHGlobal(cImage.data);
                 cImage.data = IntPtr.Zero;
             }
+        }
+
+        private void FreeNativeImage(CImage cImage)
+        {
+            // An image that the native library allocated goes back to its own FreeImage.
+            IntPtr c_image_ptr = Marshal.AllocHGlobal(Marshal.SizeOf(cImage));
+            Marshal.StructureToPtr(cImage, c_image_ptr, false);
+            free_image(c_image_ptr);
+            Marshal.FreeHGlobal(c_image_ptr);
         }
 
         private void FreePredictInfo(CPredictInfo cPredictInfo)

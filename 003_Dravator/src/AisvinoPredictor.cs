@@ -98,8 +98,8 @@ namespace Dravator
         }
 
         /// <summary>
-        /// Managed image with Data holding Width*Height*Channel bytes, tightly packed. Format is
-        /// never set by the conversions in this class.
+        /// Managed image with Data holding Width*Height*Channel samples, tightly packed, a byte each
+        /// (two for a 16-bit image). Format is never set by the conversions in this class.
         /// </summary>
         public struct AisvImage
         {
@@ -519,6 +519,7 @@ namespace Dravator
                 // with a zero-size block.
                 IntPtr ptrDeviceList = MarshalManagedArray2UnmanagedArrayBySize(lstDeviceList.ToArray(), lstDeviceList.Count, sizeof(int));
                 bool success = load_model(m_PredictWrapper, strModelPath, ptrDeviceList, lstDeviceList.Count());
+                Marshal.FreeHGlobal(ptrDeviceList);
                 m_bCheckSeession = success;
     
             }
@@ -544,9 +545,9 @@ namespace Dravator
         }
 
         /// <summary>
-        /// Runs inference on a copy of the image. Returns an empty result with status AisvSuccess
-        /// (0) when Data is null; returns AisvNotLoaded when the handle is zero or an exception is
-        /// thrown; when native predict returns false, the status keeps its default value.
+        /// Runs inference on a copy of the image. Returns an empty result with status AisvEmptyData
+        /// when Data is null; returns AisvNotLoaded when the handle is zero, an exception is thrown
+        /// or native predict returns false.
         /// </summary>
         public AisvPredictInfo Predict(AisvImage image)
         {
@@ -558,6 +559,7 @@ namespace Dravator
                     if (image.Data == null)
                     {
                         Console.WriteLine("Data is NULL, Please Check Your Input.");
+                        predictInfo.predict_status = AisvStatus.AisvEmptyData;
                         return predictInfo;
                     }
                     // Copies the managed pixels into a new HGlobal block, which FreeImage releases
@@ -573,13 +575,17 @@ namespace Dravator
 
                     if (predict(m_PredictWrapper, ptr_c_Image, ptr_c_PredictInfo))
                     {
-                        // Read back only on success; on failure the default predictInfo is
-                        // returned.
+                        // Read back only on success; on failure an empty result with status
+                        // AisvNotLoaded is returned.
                         c_PredictInfo = (CPredictInfo)Marshal.PtrToStructure(ptr_c_PredictInfo, typeof(CPredictInfo));
                         predictInfo = ConvertCPredictInfo2PredictInfo(c_PredictInfo);
-                        // Frees the mask buffers now that ConvertCPredictInfo2PredictInfo has
-                        // copied them into managed arrays.
-                        FreePredictInfo(c_PredictInfo);
+                        // The native library frees the mask buffers it allocated, now that
+                        // ConvertCPredictInfo2PredictInfo has copied them into managed arrays.
+                        free_predictinfo(ptr_c_PredictInfo);
+                    }
+                    else
+                    {
+                        predictInfo.predict_status = AisvStatus.AisvNotLoaded;
                     }
                     FreeImage(cImage);
                     Marshal.FreeHGlobal(ptr_c_Image);
@@ -617,10 +623,10 @@ namespace Dravator
                 Marshal.StructureToPtr(cImage, ptr_c_Image, false);
 
                 CImage resultImage = visualize_result(m_PredictWrapper, ptr_c_Image, ptr_c_PredictInfo, show_text);
-                // Copied before freeing, since the native buffer is gone after FreeImage.
+                // Copied before freeing, since the native buffer is gone after FreeNativeImage.
                 AisvImage reslut = ConvertCImage2Image(resultImage);
                 FreeImage(cImage);
-                FreeImage(resultImage);
+                FreeNativeImage(resultImage);
                 FreePredictInfo(cPredictInfo);
                 Marshal.FreeHGlobal(ptr_c_Image);
                 Marshal.FreeHGlobal(ptr_c_PredictInfo);
@@ -701,7 +707,7 @@ namespace Dravator
             {
                 var cImage = read_image(m_PredictWrapper, strImgPath);
                 AisvImage image = ConvertCImage2Image(cImage);
-                FreeImage(cImage);
+                FreeNativeImage(cImage);
                 return image;
             }
             return new AisvImage();
@@ -822,8 +828,7 @@ namespace Dravator
         }
 
         /// <summary>
-        /// Returns a managed copy of a blank native image. The copy length counts one byte per
-        /// sample, so a 16-bit image is copied only in part.
+        /// Returns a managed copy of a blank native image, two bytes per sample for a 16-bit one.
         /// </summary>
         public  AisvImage CreateEmptyImage(int width, int height, int channel,  ImageDepth depth)
         {
@@ -831,7 +836,7 @@ namespace Dravator
             {
                 var cImage = create_empty_image(width, height, channel, (int)depth);
                 AisvImage image = ConvertCImage2Image(cImage);
-                FreeImage(cImage);
+                FreeNativeImage(cImage);
                 return image;
             }
             return new AisvImage();
@@ -859,8 +864,8 @@ namespace Dravator
         }
 
         /// <summary>
-        /// Copies w*h*c bytes, e.g. 640x480x3 gives 921600. A zero data pointer yields an empty
-        /// image whose Data is null.
+        /// Copies w*h*c bytes, e.g. 640x480x3 gives 921600, twice that for a 16-bit image. A zero
+        /// data pointer yields an empty image whose Data is null.
         /// </summary>
         private  AisvImage ConvertCImage2Image(CImage cImage)
         {
@@ -873,7 +878,7 @@ namespace Dravator
             image.Height = cImage.h;
             image.Channel = cImage.c;
             // int product, so a very large image would overflow before allocation.
-            int imageSize = image.Width * image.Height * image.Channel;
+            int imageSize = image.Width * image.Height * image.Channel * (cImage.imageDepth == ImageDepth.ImageDepthUint16 ? 2 : 1);
             byte[] imageData = new byte[imageSize];
             Marshal.Copy(cImage.data, imageData, 0, imageSize);
             image.Data = imageData;
@@ -1066,6 +1071,17 @@ namespace Dravator
                 Marshal.FreeHGlobal(cImage.data);
                 cImage.data = IntPtr.Zero;
             }
+        }
+
+        /// <summary>
+        /// An image that the native library allocated goes back to its own FreeImage.
+        /// </summary>
+        private void FreeNativeImage(CImage cImage)
+        {
+            IntPtr ptr_c_Image = Marshal.AllocHGlobal(Marshal.SizeOf(cImage));
+            Marshal.StructureToPtr(cImage, ptr_c_Image, false);
+            free_image(ptr_c_Image);
+            Marshal.FreeHGlobal(ptr_c_Image);
         }
 
         /// <summary>

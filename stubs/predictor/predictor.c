@@ -204,6 +204,12 @@ CImage CreateEmptyImage(int w, int h, int c, int depth)
     return image;
 }
 
+/* Releases the pixels of an image that this library allocated. */
+int FreeImage(CImage *image) { free(image->data); image->data = NULL; return 1; }
+
+/* Releases the masks of a prediction result. */
+int FreePredictInfo(CPredictInfo *info) { FreeImage(&info->seg.Mask); FreeImage(&info->ano.Mask); return 1; }
+
 static void pixel_rgb(const CImage *image, int i, int rgb[3])
 {
     const unsigned char *px = image->data + (size_t)i * image->c;

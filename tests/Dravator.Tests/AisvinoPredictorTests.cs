@@ -98,7 +98,14 @@ namespace Dravator.Tests
                 Assert.Equal(0, predict.Predict(image).objectdetectionInfo.Size);
                 Assert.False(predict.SetCategoryThreshold(5, 0.1f));
                 Assert.Equal(16, predict.CreateEmptyImage(2, 2, 4, AisvinoPredictor.ImageDepth.ImageDepthUint8).Data.Length);
+                Assert.Equal(32, predict.CreateEmptyImage(2, 2, 4, AisvinoPredictor.ImageDepth.ImageDepthUint16).Data.Length);
                 Assert.Null(predict.ReadImage("/nonexistent.png").Data);
+                // failures are not reported as successes
+                Assert.Equal(AisvinoPredictor.AisvStatus.AisvEmptyData, predict.Predict(new AisvinoPredictor.AisvImage()).predict_status);
+                using (var unloaded = new AisvinoPredictor())
+                {
+                    Assert.Equal(AisvinoPredictor.AisvStatus.AisvNotLoaded, unloaded.Predict(image).predict_status);
+                }
             }
         }
     }

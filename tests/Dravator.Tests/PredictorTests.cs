@@ -180,6 +180,7 @@ namespace Dravator.Tests
                 var empty = predict.CreateEmptyImage(4, 3, 3, Predictor.ImageDepth.ImageDepthUint8);
                 Assert.Equal(36, empty.Data.Length);
                 Assert.All(empty.Data, b => Assert.Equal(0, b));
+                Assert.Equal(72, predict.CreateEmptyImage(4, 3, 3, Predictor.ImageDepth.ImageDepthUint16).Data.Length); // two bytes a value
             }
         }
 
@@ -190,6 +191,7 @@ namespace Dravator.Tests
             {
                 var result = predict.Predict(new Predictor.AisvImage());
                 Assert.Null(result.classificationInfo.Name);
+                Assert.Equal(Predictor.AisvStatus.AisvEmptyData, result.predict_status);
                 Assert.Null(predict.VisualizeResult(new Predictor.AisvImage(), result).Data);
                 Assert.Null(predict.ConvertImageToBitmap(new Predictor.AisvImage { Width = 1, Height = 1, Channel = 2, Data = new byte[2] }));
                 Assert.Null(predict.ConvertBitmapToImage(null).Data);
@@ -197,6 +199,11 @@ namespace Dravator.Tests
             var disposed = new Predictor();
             disposed.Dispose();
             Assert.Equal(Predictor.AisvStatus.AisvNotLoaded, disposed.Predict(new Predictor.AisvImage()).predict_status);
+            using (var unloaded = new Predictor()) // the native predict fails without a model
+            using (var bitmap = TestData.Image(4, 4, Color.Lime))
+            {
+                Assert.Equal(Predictor.AisvStatus.AisvNotLoaded, unloaded.Predict(unloaded.ConvertBitmapToImage(bitmap)).predict_status);
+            }
         }
 
         [Fact] // job 17
