@@ -265,7 +265,9 @@ namespace ic35_capture_cs
                                 {
                                     // A clone is shown so that the picture box does not share
                                     // predictimage, which the next prediction replaces.
+                                    Image shownimage = pictureBox_result.Image;
                                     pictureBox_result.Image = (Image)predictimage.Clone();
+                                    shownimage?.Dispose(); // the clone shown before
                                 }
                             }));
 
@@ -407,9 +409,10 @@ namespace ic35_capture_cs
                 {
                     // currentimage is the bitmap that gets saved, and a second wrap is made for
                     // the model input, so both come from the same buffer.
+                    currentimage?.Dispose(); // the previous frame's wrap
                     currentimage = buffer.CreateBitmapWrap();
                     imagelock = true;
-                    aisimage_source = predict.ConvertBitmapToImage(buffer.CreateBitmapWrap()); 
+                    using (Bitmap wrap = buffer.CreateBitmapWrap()) aisimage_source = predict.ConvertBitmapToImage(wrap);
                     // Prediction runs while the write lock is still held, so the next frame cannot
                     // replace aisimage_source or currentimage during inference.
                     predictbuf();
@@ -456,7 +459,9 @@ namespace ic35_capture_cs
                     // on the next frame.
                     resultsimage = Enumerable.Repeat(new Bitmap(cam_width, cam_height, PixelFormat.Format8bppIndexed), num_resultview).ToArray();
 
-                    Mat frame = OpenCvSharp.Extensions.BitmapConverter.ToMat(buffer.CreateBitmapWrap());
+                    Bitmap wrap = buffer.CreateBitmapWrap();
+                    Mat frame = OpenCvSharp.Extensions.BitmapConverter.ToMat(wrap);
+                    wrap.Dispose(); // ToMat has copied the pixels
 
                     if (frame != null)
                     {
@@ -491,6 +496,8 @@ namespace ic35_capture_cs
                         // 指定した矩形領域の輝度平均を計算
                         Mat roi = new Mat(adjustedBChannel, centerRect);
                         Scalar meanBrightness = Cv2.Mean(roi);
+                        // The Mats hold native memory, so they are released once the mean is taken.
+                        roi.Dispose(); adjustedBChannel.Dispose(); bChannel.Dispose(); frame.Dispose();
 
                         // 中央5x5ピクセルの輝度平均
                         addlog("5x5領域の輝度平均: " + meanBrightness.Val0.ToString());
@@ -536,7 +543,8 @@ namespace ic35_capture_cs
 
                 // Get all files with the specific extensions
                 var extensions = new[] { ".ditox", ".ditir" };
-                filepaths = Directory.EnumerateFiles(directoryPath, "*.*", SearchOption.AllDirectories)
+                // A missing model folder lists no models.
+                filepaths = (Directory.Exists(directoryPath) ? Directory.EnumerateFiles(directoryPath, "*.*", SearchOption.AllDirectories) : new string[0])
                                                                            .Where(file => extensions.Contains(Path.GetExtension(file)))
                                                                            .ToList();
 
@@ -607,6 +615,10 @@ namespace ic35_capture_cs
                 // while the locks are disposed.
                 flag_closing = true;
                 flag_closing = true;
+                // Live capture stops, and taking rwLock waits for a frame still being judged; the
+                // exit below releases it again before the locks and the predictor are disposed.
+                if (icImagingControl1.DeviceValid) icImagingControl1.LiveStop();
+                rwLock.EnterWriteLock();
                 // IsWriteLockHeld is true only for the thread that owns the lock, so these exits
                 // release only locks taken on the UI thread.
                 if (predictLock != null && predictLock.IsWriteLockHeld)

@@ -60,14 +60,6 @@ namespace Dravator.Tests
             }
         }
 
-        /// Whether a thread other than this one holds the lock for writing.
-        static bool Held(ReaderWriterLockSlim rwLock)
-        {
-            if (!rwLock.TryEnterReadLock(0)) return true;
-            rwLock.ExitReadLock();
-            return false;
-        }
-
         public void Dispose()
         {
             if (form != null && !form.IsDisposed) form.Close();
@@ -207,9 +199,9 @@ namespace Dravator.Tests
             using (var large = TestData.Image(1600, 1200, Ok)) large.Save(Path.Combine(camera, "0.png"));
             Ui.Click(form, "button_open");
             var rwLock = Ui.Get<ReaderWriterLockSlim>(form, "rwLock");
-            Assert.True(Ui.WaitFor(() => Held(rwLock)));
+            Assert.True(Ui.WaitFor(() => Ui.Held(rwLock)));
             Ui.Click(form, "button_close");
-            Assert.False(Held(rwLock));
+            Assert.False(Ui.Held(rwLock));
         }
 
         [Fact] // job 5

@@ -200,11 +200,20 @@ namespace Dravator.Tests
         [Fact] // job 27
         public void ClosingStopsCleanly()
         {
-            Ui.Models(("classification.ditox", Ui.Classification));
+            // many categories make each prediction slow
+            Ui.Models(("classification.ditox", Ui.Classification + string.Concat(Enumerable.Range(0, 100).Select(i => "category=dark" + i + ",0,0,0,0.9\n"))));
             Start(Ok);
             Assert.True(Ui.WaitFor(() => Judgement.Text == "OK [100%]"));
+            // a frame still being predicted when the window closes is finished before the predictor goes
+            Ui.Click(form, "button_close");
+            using (var large = TestData.Image(1600, 1200, Ok)) large.Save(Path.Combine(camera, "0.png"));
+            Ui.Click(form, "button_open");
+            Assert.True(Ui.WaitFor(() => Ui.Held(Ui.Get<System.Threading.ReaderWriterLockSlim>(form, "predictLock"))));
             var predict = Ui.Get<Predictor>(form, "predict");
+            bool judging = true;
+            form.FormClosing += (s, e) => judging = Ui.Get<bool>(form, "imagelock"); // after the program's own handler
             form.Close();
+            Assert.False(judging);
             Assert.True(Ui.WaitFor(() => form.IsDisposed));
             Assert.False(predict.CheckSession());
             Assert.Null(Ui.Get<System.Threading.Thread>(Camera, "live"));

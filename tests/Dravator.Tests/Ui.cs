@@ -103,6 +103,14 @@ namespace Dravator.Tests
             return WaitFor(() => { lock (Messages) return Messages.Any(m => m.Contains(text)); }, milliseconds);
         }
 
+        /// Whether another thread holds the lock for writing, as a frame being processed does.
+        public static bool Held(ReaderWriterLockSlim rwLock)
+        {
+            if (!rwLock.TryEnterReadLock(0)) return true;
+            rwLock.ExitReadLock();
+            return false;
+        }
+
         public static List<string> Lines(ListView list) { return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToList(); }
     }
 }
