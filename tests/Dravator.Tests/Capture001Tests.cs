@@ -198,10 +198,9 @@ namespace Dravator.Tests
             Ui.Click(form, "button_close");
             using (var large = TestData.Image(1600, 1200, Ok)) large.Save(Path.Combine(camera, "0.png"));
             Ui.Click(form, "button_open");
-            var rwLock = Ui.Get<ReaderWriterLockSlim>(form, "rwLock");
-            Assert.True(Ui.WaitFor(() => Ui.Held(rwLock)));
+            Assert.True(Ui.WaitFor(() => Ui.Held(Ui.Get<ReaderWriterLockSlim>(form, "predictLock"))));
             Ui.Click(form, "button_close");
-            Assert.False(Ui.Held(rwLock));
+            Assert.False(Ui.Held(Ui.Get<ReaderWriterLockSlim>(form, "rwLock")));
         }
 
         [Fact] // job 5
