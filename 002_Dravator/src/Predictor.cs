@@ -21,7 +21,7 @@ namespace Dravator
         /// This is set only from the result of LoadModel and cleared by Dispose. CheckSession
         /// returns it.
         /// </summary>
-        private bool m_bCheckSeession; /// 是否已经加载模型
+        private bool m_bCheckSession; /// 是否已经加载模型
         private IntPtr m_PredictWrapper; /// 推理实例
 
 
@@ -35,7 +35,7 @@ namespace Dravator
         [DllImport(m_strLibraryName, EntryPoint = "AisvPredictorCreateWithLogFolder")]
         private static extern IntPtr create_instance_with_log_folder(string str_log_folder);
         [DllImport(m_strLibraryName, EntryPoint = "AisvPredictorDestroy")]
-        private static extern bool destory_instance(IntPtr predict_instance);
+        private static extern bool destroy_instance(IntPtr predict_instance);
         [DllImport(m_strLibraryName, EntryPoint = "AisvPredictorLoadModel")]
         private static extern bool load_model(IntPtr predict_instance, string model_path, bool useGPU, int nGPUIndex);
         [DllImport(m_strLibraryName, EntryPoint = "AisvPredictorSetConfigFile")]
@@ -748,7 +748,7 @@ namespace Dravator
             // Every public method checks this handle for IntPtr.Zero. If it is zero, they return a
             // default value or false without calling native code.
             m_PredictWrapper = create_instance();
-            m_bCheckSeession = false;
+            m_bCheckSession = false;
         }
 
         /// \brief 构造函数
@@ -756,7 +756,7 @@ namespace Dravator
         public Predictor(string strLogFolder)
         {
             m_PredictWrapper = create_instance_with_log_folder(strLogFolder);
-            m_bCheckSeession = false;
+            m_bCheckSession = false;
         }
 
         /// \brief 析构函数
@@ -778,7 +778,7 @@ namespace Dravator
         /// \return true / false
         public bool CheckSession()
         {
-            return m_bCheckSeession;
+            return m_bCheckSession;
         }
 
         /// \brief 检查加密狗
@@ -802,7 +802,7 @@ namespace Dravator
                 var bRet = load_model(m_PredictWrapper, strModelPath, bUseGpu, nGpuIndex);
                 // The flag mirrors only the latest load, so a failed reload clears it. With no
                 // native instance, the flag is left as it was.
-                m_bCheckSeession = bRet;
+                m_bCheckSession = bRet;
             }
         }
 
@@ -1029,12 +1029,12 @@ namespace Dravator
         /// \return AisvImage   已经转换过的图片
         public AisvImage ConvertBitmapToImage(Bitmap bitmap)
         {
-            AisvImage iamge = new AisvImage();
+            AisvImage image = new AisvImage();
             // A null bitmap returns an image with null Data, the same empty value the other
             // methods return.
-            if (bitmap == null) return iamge;
-            iamge = BitmapConverter.ToAisvImage(bitmap);
-            return iamge;
+            if (bitmap == null) return image;
+            image = BitmapConverter.ToAisvImage(bitmap);
+            return image;
         }
 
         /// \brief 将AisvImage转为System.Drawing.Bitmap
@@ -1129,7 +1129,7 @@ namespace Dravator
                 this.FreeNativeImage(cimage);
                 return image;
             }
-            return new AisvImage(); ;
+            return new AisvImage();
         }
 
         private static CImage ConvertImage2CImage(AisvImage image)
@@ -1145,8 +1145,6 @@ namespace Dravator
             // Marshal.SizeOf of a byte is 1, so the buffer is exactly Data.Length bytes. Reading
             // Data[0] throws IndexOutOfRangeException for an empty but non-null array. Width,
             // Height and Channel are copied as given and are not checked against the length.
-            int nSize = Marshal.SizeOf(image.Data[0]);
-            int nLen = image.Data.Length;
             // This unmanaged block belongs to the caller, who must release it once with
             // Marshal.FreeHGlobal, as FreeImage does.
             c_image.data = Marshal.AllocHGlobal(Marshal.SizeOf(image.Data[0]) * image.Data.Length);
@@ -1180,10 +1178,10 @@ namespace Dravator
         /// </summary>
         protected virtual void Dispose(bool bDisposing)
         {
-            m_bCheckSeession = false;
+            m_bCheckSession = false;
             if (m_PredictWrapper != IntPtr.Zero)
             {
-                destory_instance(m_PredictWrapper);
+                destroy_instance(m_PredictWrapper);
                 m_PredictWrapper = IntPtr.Zero;
             }
         }

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Runtime.CompilerServices;
 
 namespace Dravator
 {
@@ -25,7 +23,7 @@ namespace Dravator
         /// Holds the result of the last LoadModel; CheckSession reports it without calling the
         /// native check_session.
         /// </summary>
-        private bool m_bCheckSeession = false;
+        private bool m_bCheckSession = false;
         private IntPtr m_PredictWrapper;
 		
         public enum AisvStatus : int
@@ -423,7 +421,7 @@ namespace Dravator
         private static extern IntPtr create_instance_with_folder(string log_folder);
         
         [DllImport(m_strLibraryName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "AisvinoPredictorDestroy")]
-        private static extern bool destory_instance(IntPtr predict_instance);
+        private static extern bool destroy_instance(IntPtr predict_instance);
 
         [DllImport(m_strLibraryName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "AisvinoPredictorLoadModel")]
         private static extern bool load_model(IntPtr predict_instance, string model_path, IntPtr p_device, int device_count);
@@ -484,7 +482,7 @@ namespace Dravator
         public AisvinoPredictor()
         {
             m_PredictWrapper = create_instance();
-            m_bCheckSeession = false;
+            m_bCheckSession = false;
         }
 
         /// <summary>
@@ -494,7 +492,7 @@ namespace Dravator
         public AisvinoPredictor(string log_folder)
         {
             m_PredictWrapper = create_instance_with_folder(log_folder);
-            m_bCheckSeession = false;
+            m_bCheckSession = false;
         }
 
         /// <summary>
@@ -505,7 +503,7 @@ namespace Dravator
 
         public void Dispose() { Dispose(true); }
 
-        public bool CheckSession(){ return m_bCheckSeession; } 
+        public bool CheckSession(){ return m_bCheckSession; } 
 
         /// <summary>
         /// Sets CheckSession from the native load result. Nothing happens when the handle is zero,
@@ -518,9 +516,9 @@ namespace Dravator
                 // Device ids go to native code as a packed int array. An empty list passes Count 0
                 // with a zero-size block.
                 IntPtr ptrDeviceList = MarshalManagedArray2UnmanagedArrayBySize(lstDeviceList.ToArray(), lstDeviceList.Count, sizeof(int));
-                bool success = load_model(m_PredictWrapper, strModelPath, ptrDeviceList, lstDeviceList.Count());
+                bool success = load_model(m_PredictWrapper, strModelPath, ptrDeviceList, lstDeviceList.Count);
                 Marshal.FreeHGlobal(ptrDeviceList);
-                m_bCheckSeession = success;
+                m_bCheckSession = success;
     
             }
         }
@@ -531,14 +529,13 @@ namespace Dravator
         /// </summary>
         private IntPtr MarshalManagedArray2UnmanagedArrayBySize<T>(T[] managedArray, int num, int size)
         {
-            int itemSize = size;
-            IntPtr pUnmanagedArray = Marshal.AllocHGlobal(itemSize * num);
+            IntPtr pUnmanagedArray = Marshal.AllocHGlobal(size * num);
 
             for (int i = 0; i < num; i++)
             {
                 // fDeleteOld is true, so StructureToPtr first frees whatever the fresh,
                 // uninitialised memory seems to hold.
-                Marshal.StructureToPtr(managedArray[i], pUnmanagedArray + i * itemSize, true);
+                Marshal.StructureToPtr(managedArray[i], pUnmanagedArray + i * size, true);
             }
 
             return pUnmanagedArray;
@@ -624,13 +621,13 @@ namespace Dravator
 
                 CImage resultImage = visualize_result(m_PredictWrapper, ptr_c_Image, ptr_c_PredictInfo, show_text);
                 // Copied before freeing, since the native buffer is gone after FreeNativeImage.
-                AisvImage reslut = ConvertCImage2Image(resultImage);
+                AisvImage result = ConvertCImage2Image(resultImage);
                 FreeImage(cImage);
                 FreeNativeImage(resultImage);
                 FreePredictInfo(cPredictInfo);
                 Marshal.FreeHGlobal(ptr_c_Image);
                 Marshal.FreeHGlobal(ptr_c_PredictInfo);
-                return reslut;
+                return result;
             }
             return new AisvImage();
         }
@@ -888,10 +885,10 @@ namespace Dravator
         // dispose
         protected virtual void Dispose(bool bDisposing)
         {
-            m_bCheckSeession = false;
+            m_bCheckSession = false;
             if (m_PredictWrapper != IntPtr.Zero)
             {
-                destory_instance(m_PredictWrapper);
+                destroy_instance(m_PredictWrapper);
                 m_PredictWrapper = IntPtr.Zero;
             }
         }
