@@ -581,7 +581,7 @@ namespace bgapi2_capture_cs
             // 
             // saveFileDialog
             // 
-            this.saveFileDialog.FileOk += new System.ComponentModel.CancelEventHandler(this.saveFileDialog1_FileOk);
+            this.saveFileDialog.FileOk += new System.ComponentModel.CancelEventHandler(this.saveFileDialog_FileOk);
             // 
             // timer_displayrefresh
             // 

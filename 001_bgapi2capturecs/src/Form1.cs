@@ -16,7 +16,7 @@ namespace bgapi2_capture_cs
 {
     public partial class Form1 : Form
     {
-        // Import as static externects to increase time performance
+        // Import as static externs to increase time performance
         [DllImport("kernel32.dll", EntryPoint = "RtlCopyMemory")]
         static extern void CopyMemory(IntPtr dst, IntPtr src, UInt32 size);
         [DllImport("kernel32.dll", EntryPoint = "RtlCopyMemory")]
@@ -174,17 +174,17 @@ namespace bgapi2_capture_cs
             saveFileDialog.FileName = "train_" + dt.ToString("yyyyMMdd") + "-" + dt.ToString("HHmmss");
             // Set file type 
             saveFileDialog.Filter = "BMP形式|*.bmp|JPEG形式|*.jpeg|PNG形式|*.png|TIF形式|*.tif";
-            // Defualt file type
+            // Default file type
             saveFileDialog.FilterIndex = 1;
-            // Defualt file extension
+            // Default file extension
             saveFileDialog.DefaultExt = "bmp";
 
             // Open file menu
             saveFileDialog.ShowDialog();
         }
-        private void saveFileDialog1_FileOk(object sender, System.ComponentModel.CancelEventArgs e)
+        private void saveFileDialog_FileOk(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            String extention = System.IO.Path.GetExtension(saveFileDialog.FileName);
+            String extension = System.IO.Path.GetExtension(saveFileDialog.FileName);
             // The save waits for any in-progress frame copy, so the file never holds a
             // half-written frame. Extensions outside the four cases save nothing.
             if (rwLock.TryEnterReadLock(-1))
@@ -192,7 +192,7 @@ namespace bgapi2_capture_cs
                 try
                 {
                     // Save file with defualt file type
-                    switch (extention.ToUpper())
+                    switch (extension.ToUpper())
                     {
                         case ".BMP":
                             currentimage.Save(saveFileDialog.FileName, ImageFormat.Bmp);
@@ -228,7 +228,6 @@ namespace bgapi2_capture_cs
             // give 20 fps. counter_lastframe is reset to 0 when acquisition opens, so the first
             // tick after opening shows the whole delivered count.
             ulong framerate = (framecounter - counter_lastframe); // Calculation received frames per second of BGAPI2 BufferList
-            if (framerate == 0) { framerate = 0; }
             label_fps.Text = framerate.ToString();
             counter_lastframe = framecounter;
         }
@@ -261,8 +260,8 @@ namespace bgapi2_capture_cs
                         // fills the panel height, and yy is the height that fills the panel width.
                         // Example: a 1920x1080 camera in an 800x600 panel gives yy = 800 * 1080 /
                         // 1920 = 450.
-                        int xx = (int)((double)splitContainer5.Panel1.Height * ((double)cam_width / (double)cam_height));
-                        int yy = (int)((double)splitContainer5.Panel1.Width * ((double)cam_height / (double)cam_width));
+                        int xx = (int)(splitContainer5.Panel1.Height * ((double)cam_width / cam_height));
+                        int yy = (int)(splitContainer5.Panel1.Width * ((double)cam_height / cam_width));
                         // Smaller images are shown at native size rather than upscaled. Both panel
                         // dimensions must exceed the image size for this to apply.
                         if ((splitContainer5.Panel1.Width > cam_width) && (splitContainer5.Panel1.Height > cam_height))
@@ -281,8 +280,8 @@ namespace bgapi2_capture_cs
                         }
 
                         splitContainer5.Panel2.AutoScroll = false; // Prohibit scroll bar
-                        xx = (int)((double)splitContainer5.Panel2.Height * ((double)cam_width / (double)cam_height));
-                        yy = (int)((double)splitContainer5.Panel2.Width * ((double)cam_height / (double)cam_width));
+                        xx = (int)(splitContainer5.Panel2.Height * ((double)cam_width / cam_height));
+                        yy = (int)(splitContainer5.Panel2.Width * ((double)cam_height / cam_width));
                         if ((splitContainer5.Panel2.Width > cam_width) && (splitContainer5.Panel2.Height > cam_height))
                         {
                             subPicbox_resized = new Rectangle(0, 0, cam_width, cam_height);
@@ -299,8 +298,8 @@ namespace bgapi2_capture_cs
                         }
 
                         splitContainer3.Panel2.AutoScroll = false; // Prohibit scroll bar
-                        xx = (int)((double)splitContainer3.Panel2.Height * ((double)cam_width / (double)cam_height));
-                        yy = (int)((double)splitContainer3.Panel2.Width * ((double)cam_height / (double)cam_width));
+                        xx = (int)(splitContainer3.Panel2.Height * ((double)cam_width / cam_height));
+                        yy = (int)(splitContainer3.Panel2.Width * ((double)cam_height / cam_width));
                         // The result panel stacks three images vertically, so the height test uses
                         // three image heights.
                         if ((splitContainer3.Panel2.Width > cam_width) && (splitContainer3.Panel2.Height > cam_height * num_resultview))
@@ -363,8 +362,8 @@ namespace bgapi2_capture_cs
             // scroll instead.
             if (flag_resize)
             {
-                int xx = (int)((double)splitContainer5.Panel1.Height * ((double)cam_width / (double)cam_height));
-                int yy = (int)((double)splitContainer5.Panel1.Width * ((double)cam_height / (double)cam_width));
+                int xx = (int)(splitContainer5.Panel1.Height * ((double)cam_width / cam_height));
+                int yy = (int)(splitContainer5.Panel1.Width * ((double)cam_height / cam_width));
                 if ((splitContainer5.Panel1.Width > cam_width) && (splitContainer5.Panel1.Height > cam_height))
                 {
                     mainPicbox_resized = new Rectangle(0, 0, cam_width, cam_height);
@@ -380,8 +379,8 @@ namespace bgapi2_capture_cs
                         new Rectangle(0, 0, xx, splitContainer5.Panel1.Height);
                 }
 
-                xx = (int)((double)splitContainer5.Panel2.Height * ((double)cam_width / (double)cam_height));
-                yy = (int)((double)splitContainer5.Panel2.Width * ((double)cam_height / (double)cam_width));
+                xx = (int)(splitContainer5.Panel2.Height * ((double)cam_width / cam_height));
+                yy = (int)(splitContainer5.Panel2.Width * ((double)cam_height / cam_width));
                 if ((splitContainer5.Panel2.Width > cam_width) && (splitContainer5.Panel2.Height > cam_height))
                 {
                     subPicbox_resized = new Rectangle(0, 0, cam_width, cam_height);
@@ -397,8 +396,8 @@ namespace bgapi2_capture_cs
                         new Rectangle(0, 0, xx, splitContainer5.Panel2.Height);
                 }
 
-                xx = (int)((double)splitContainer3.Panel2.Height * ((double)cam_width / (double)cam_height));
-                yy = (int)((double)splitContainer3.Panel2.Width * ((double)cam_height / (double)cam_width));
+                xx = (int)(splitContainer3.Panel2.Height * ((double)cam_width / cam_height));
+                yy = (int)(splitContainer3.Panel2.Width * ((double)cam_height / cam_width));
                 if ((splitContainer3.Panel2.Width > cam_width) && (splitContainer3.Panel2.Height > cam_height * num_resultview))
                 {
                     for (int j = 0; j < resultsimage.Length; j++)
@@ -431,8 +430,8 @@ namespace bgapi2_capture_cs
             // splitter refits all three views.
             if (flag_resize)
             {
-                int xx = (int)((double)splitContainer5.Panel1.Height * ((double)cam_width / (double)cam_height));
-                int yy = (int)((double)splitContainer5.Panel1.Width * ((double)cam_height / (double)cam_width));
+                int xx = (int)(splitContainer5.Panel1.Height * ((double)cam_width / cam_height));
+                int yy = (int)(splitContainer5.Panel1.Width * ((double)cam_height / cam_width));
                 if ((splitContainer5.Panel1.Width > cam_width) && (splitContainer5.Panel1.Height > cam_height))
                 {
                     mainPicbox_resized = new Rectangle(0, 0, cam_width, cam_height);
@@ -448,8 +447,8 @@ namespace bgapi2_capture_cs
                         new Rectangle(0, 0, xx, splitContainer5.Panel1.Height);
                 }
 
-                xx = (int)((double)splitContainer5.Panel2.Height * ((double)cam_width / (double)cam_height));
-                yy = (int)((double)splitContainer5.Panel2.Width * ((double)cam_height / (double)cam_width));
+                xx = (int)(splitContainer5.Panel2.Height * ((double)cam_width / cam_height));
+                yy = (int)(splitContainer5.Panel2.Width * ((double)cam_height / cam_width));
                 if ((splitContainer5.Panel2.Width > cam_width) && (splitContainer5.Panel2.Height > cam_height))
                 {
                     subPicbox_resized = new Rectangle(0, 0, cam_width, cam_height);
@@ -465,8 +464,8 @@ namespace bgapi2_capture_cs
                         new Rectangle(0, 0, xx, splitContainer5.Panel2.Height);
                 }
 
-                xx = (int)((double)splitContainer3.Panel2.Height * ((double)cam_width / (double)cam_height));
-                yy = (int)((double)splitContainer3.Panel2.Width * ((double)cam_height / (double)cam_width));
+                xx = (int)(splitContainer3.Panel2.Height * ((double)cam_width / cam_height));
+                yy = (int)(splitContainer3.Panel2.Width * ((double)cam_height / cam_width));
                 if ((splitContainer3.Panel2.Width > cam_width) && (splitContainer3.Panel2.Height > cam_height * num_resultview))
                 {
                     for (int j = 0; j < resultsimage.Length; j++)
@@ -820,7 +819,7 @@ namespace bgapi2_capture_cs
                         if (cam_pixelformat.Contains("Mono8")) // Mono case
                         {
                             for (int y = 0; y < bmpData.Height; y++) { CopyMemory(bmpData.Scan0 + y * bmpData.Stride, pData.MemPtr + y * (int)row, row); }
-                            currentimage.Palette = image_pal; // Pallet to grayscale
+                            currentimage.Palette = image_pal; // Palette to grayscale
                         }
                         else if (cam_pixelformat.Contains("BGR") || cam_pixelformat.Contains("RGB"))
                         {
@@ -828,7 +827,7 @@ namespace bgapi2_capture_cs
                         }
                         else if (cam_pixelformat.Contains("Bayer") && cam_pixelformat.Contains("8"))
                         {
-                            // Transform bayer pixel format to BRG8 format for Bitmap
+                            // Transform bayer pixel format to BGR8 format for Bitmap
                             BGAPI2.Image transformimage = imgProcessor.CreateTransformedImage(mImage[mImageKey[pData.Id]], "BGR8");
                             for (int y = 0; y < bmpData.Height; y++) { CopyMemory(bmpData.Scan0 + y * bmpData.Stride, transformimage.Buffer + y * (int)row, row); }
                             transformimage.Release();
@@ -1862,7 +1861,7 @@ namespace bgapi2_capture_cs
                     currentimage = new Bitmap(cam_width, cam_height,
                         PixelFormat.Format8bppIndexed); // Create currentimage for capturing
                     predictimage = new Bitmap(cam_width, cam_height,
-                        PixelFormat.Format8bppIndexed); // Create currentimage for capturing
+                        PixelFormat.Format8bppIndexed); // Create predictimage for prediction
                     resultsimage = Enumerable.Repeat<Bitmap>(new Bitmap(cam_width, cam_height, PixelFormat.Format8bppIndexed), num_resultview).ToArray();
                 }
                 else if (cam_pixelformat.Contains("Bayer") && cam_pixelformat.Contains("8"))
@@ -1873,7 +1872,7 @@ namespace bgapi2_capture_cs
                     currentimage = new Bitmap(cam_width, cam_height,
                         PixelFormat.Format24bppRgb); // Create currentimage for capturing
                     predictimage = new Bitmap(cam_width, cam_height,
-                        PixelFormat.Format24bppRgb); // Create currentimage for prediction
+                        PixelFormat.Format24bppRgb); // Create predictimage for prediction
                     resultsimage = Enumerable.Repeat<Bitmap>(new Bitmap(cam_width, cam_height, PixelFormat.Format24bppRgb), num_resultview).ToArray();
 
                     int i = 0;
@@ -1920,7 +1919,7 @@ namespace bgapi2_capture_cs
                     currentimage = new Bitmap(cam_width, cam_height,
                         PixelFormat.Format24bppRgb); // Create currentimage for processing
                     predictimage = new Bitmap(cam_width, cam_height,
-                        PixelFormat.Format24bppRgb); // Create currentimage for prediction
+                        PixelFormat.Format24bppRgb); // Create predictimage for prediction
                     resultsimage = Enumerable.Repeat<Bitmap>(new Bitmap(cam_width, cam_height, PixelFormat.Format24bppRgb), num_resultview).ToArray();
                 }
                 else // other pixel format -> Mono8
@@ -1933,7 +1932,7 @@ namespace bgapi2_capture_cs
                     currentimage = new Bitmap(cam_width, cam_height,
                         PixelFormat.Format8bppIndexed); // Create currentimage for capturing
                     predictimage = new Bitmap(cam_width, cam_height,
-                        PixelFormat.Format8bppIndexed); // Create currentimage for prediction
+                        PixelFormat.Format8bppIndexed); // Create predictimage for prediction
                     resultsimage = Enumerable.Repeat<Bitmap>(new Bitmap(cam_width, cam_height, PixelFormat.Format8bppIndexed), num_resultview).ToArray();
                 }
 
@@ -1965,8 +1964,8 @@ namespace bgapi2_capture_cs
                 subPicbox = new Rectangle(0, 0, cam_width, cam_height);
                 pictureBox_sub.Width = cam_width;
                 pictureBox_sub.Height = cam_height;
-                resultPicbox = Enumerable.Repeat<Rectangle>(new Rectangle(), num_resultview).ToArray(); ;
-                resultPicbox_resized = Enumerable.Repeat<Rectangle>(new Rectangle(), num_resultview).ToArray(); ;
+                resultPicbox = Enumerable.Repeat<Rectangle>(new Rectangle(), num_resultview).ToArray();
+                resultPicbox_resized = Enumerable.Repeat<Rectangle>(new Rectangle(), num_resultview).ToArray();
                 for (int j = 0; j < resultsimage.Length; j++)
                 {
                     resultPicbox[j] = new Rectangle(0, cam_height * j, cam_width, cam_height);
@@ -1977,8 +1976,8 @@ namespace bgapi2_capture_cs
                 // Set position values of resized displays
                 flag_resize = true; // Set the flag of resizing display on
                 splitContainer5.Panel1.AutoScroll = false; // Prohibit scroll bar
-                int xx = (int)((double)splitContainer5.Panel1.Height * ((double)cam_width / (double)cam_height));
-                int yy = (int)((double)splitContainer5.Panel1.Width * ((double)cam_height / (double)cam_width));
+                int xx = (int)(splitContainer5.Panel1.Height * ((double)cam_width / cam_height));
+                int yy = (int)(splitContainer5.Panel1.Width * ((double)cam_height / cam_width));
                 if ((splitContainer5.Panel1.Width > cam_width) && (splitContainer5.Panel1.Height > cam_height))
                 {
                     mainPicbox_resized = new Rectangle(0, 0, cam_width, cam_height);
@@ -1994,8 +1993,8 @@ namespace bgapi2_capture_cs
                         new Rectangle(0, 0, xx, splitContainer5.Panel1.Height);
                 }
                 splitContainer5.Panel2.AutoScroll = false; // Prohibit scroll bar
-                xx = (int)((double)splitContainer5.Panel2.Height * ((double)cam_width / (double)cam_height));
-                yy = (int)((double)splitContainer5.Panel2.Width * ((double)cam_height / (double)cam_width));
+                xx = (int)(splitContainer5.Panel2.Height * ((double)cam_width / cam_height));
+                yy = (int)(splitContainer5.Panel2.Width * ((double)cam_height / cam_width));
                 if ((splitContainer5.Panel2.Width > cam_width) && (splitContainer5.Panel2.Height > cam_height))
                 {
                     subPicbox_resized = new Rectangle(0, 0, cam_width, cam_height);
@@ -2011,8 +2010,8 @@ namespace bgapi2_capture_cs
                         new Rectangle(0, 0, xx, splitContainer5.Panel2.Height);
                 }
                 splitContainer3.Panel2.AutoScroll = false; // Prohibit scroll bar
-                xx = (int)((double)splitContainer3.Panel2.Height * ((double)cam_width / (double)cam_height));
-                yy = (int)((double)splitContainer3.Panel2.Width * ((double)cam_height / (double)cam_width));
+                xx = (int)(splitContainer3.Panel2.Height * ((double)cam_width / cam_height));
+                yy = (int)(splitContainer3.Panel2.Width * ((double)cam_height / cam_width));
                 if ((splitContainer3.Panel2.Width > cam_width) && (splitContainer3.Panel2.Height > cam_height * num_resultview))
                 {
                     for (int j = 0; j < resultsimage.Length; j++)
@@ -2096,7 +2095,7 @@ namespace bgapi2_capture_cs
             }
         }
 
-        // Function whatebalance button clicked
+        // Function whitebalance button clicked
         private void button_whitebalance_Click(object sender, EventArgs e)
         {
             try
@@ -2129,7 +2128,7 @@ namespace bgapi2_capture_cs
                 if (((NumericUpDown)sender).Value == 0 && mDevice.RemoteNodeList.GetNodePresent("ExposureAuto"))
                 {
                     mDevice.RemoteNodeList["ExposureAuto"].Value = "Continuous";
-                    mDevice.RemoteNodeList["ExposureAutoMaxValue"].Value = (long)64000;
+                    mDevice.RemoteNodeList["ExposureAutoMaxValue"].Value = 64000L;
                     addlog("AutoExposure:On");
                     ((NumericUpDown)sender).Value = 0;
                 }
@@ -2350,7 +2349,7 @@ namespace bgapi2_capture_cs
                     {
                         numericUpDown_classthresholdvalue.Enabled = true;
                         comboBox_classthreshold.Enabled = true;
-                        Dravator.Predictor.AisvCategoryInfo categoryinfo = new Dravator.Predictor.AisvCategoryInfo();
+                        Dravator.Predictor.AisvCategoryInfo categoryinfo;
                         predict.GetCategoryInfo(out categoryinfo);
                         for (int i = 0; i < categoryinfo.Size; i++)
                         {

@@ -211,7 +211,7 @@ namespace Dravator.Tests
             foreach (var (extension, format) in new[] { (".bmp", ImageFormat.Bmp), (".jpeg", ImageFormat.Jpeg), (".png", ImageFormat.Png), (".tif", ImageFormat.Tiff) })
             {
                 dialog.FileName = Path.Combine(camera, "saved" + extension);
-                Ui.Call(form, "saveFileDialog1_FileOk", dialog, new System.ComponentModel.CancelEventArgs());
+                Ui.Call(form, "saveFileDialog_FileOk", dialog, new System.ComponentModel.CancelEventArgs());
                 using (var saved = new Bitmap(dialog.FileName))
                 {
                     Assert.Equal(format.Guid, saved.RawFormat.Guid);
