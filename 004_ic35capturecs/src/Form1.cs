@@ -437,7 +437,7 @@ namespace ic35_capture_cs
             }
         }
 
-        private FrameQueuedResult mDataStream_NewBufferEvent(IFrameQueueBuffer buffer)
+        private FrameQueuedResult sink_FrameQueued(IFrameQueueBuffer buffer)
         {
             if (flag_closing == true) return FrameQueuedResult.SkipReQueue;
 
@@ -452,7 +452,6 @@ namespace ic35_capture_cs
                 // and imagelock decide which of them reach the model.
                 Task.Run(() =>
                 {
-                    IFrameQueueBuffer buffercopy = buffer;
                     icImagingControl1.DisplayImageBuffer(buffer);
                     // Enumerable.Repeat puts the same Bitmap object into all num_resultview slots,
                     // and the array is rebuilt for every frame, so any shifted history is replaced
@@ -508,7 +507,7 @@ namespace ic35_capture_cs
                         // the 1.5x+20 mapping that means a raw blue mean above about 36.7.
                         if (totalbrightness > 75)
                         {
-                            copybuf(buffercopy);
+                            copybuf(buffer);
                         }
                     }
                 }).ContinueWith(task => icImagingControl1.Sink.QueueBuffer(buffer));
@@ -524,14 +523,14 @@ namespace ic35_capture_cs
             // divides by it.
             QueryPerformanceFrequency(ref timefrequencyCounter);
 
-            ColumnHeader my_clmun00 = new ColumnHeader();
-            my_clmun00.Width = 700;
+            ColumnHeader logHeader = new ColumnHeader();
+            logHeader.Width = 700;
 
-            my_clmun00.Text = "Log";
-            ColumnHeader my_clmun11 = new ColumnHeader();
+            logHeader.Text = "Log";
+            ColumnHeader resultHeader = new ColumnHeader();
 
-            my_clmun11.Width = 700;
-            my_clmun11.Text = "Result";
+            resultHeader.Width = 700;
+            resultHeader.Text = "Result";
 
             flag_closing = false;
 
@@ -592,12 +591,12 @@ namespace ic35_capture_cs
                 icImagingControl1.LiveDisplay = false;
                 // The sink asks for RGB32 frames, which BitmapConverter.ToMat reads as BGRA with
                 // blue at channel 0.
-                icImagingControl1.Sink = new FrameQueueSink(mDataStream_NewBufferEvent, MediaSubtypes.RGB32, 5);
+                icImagingControl1.Sink = new FrameQueueSink(sink_FrameQueued, MediaSubtypes.RGB32, 5);
 
                 if (icImagingControl1.DeviceValid) icImagingControl1.LiveStart();
-                icImagingControl1.LiveDisplayZoomFactor = (float)0.98;
+                icImagingControl1.LiveDisplayZoomFactor = 0.98f;
                 this.WindowState = FormWindowState.Maximized;
-                pictureBox_result.Size = new System.Drawing.Size((int)((float)icImagingControl1.Width * 1.5), (int)((float)icImagingControl1.Height * 1.5));
+                pictureBox_result.Size = new System.Drawing.Size((int)(icImagingControl1.Width * 1.5), (int)(icImagingControl1.Height * 1.5));
             }
             catch (ICException ex)
             {
@@ -613,7 +612,6 @@ namespace ic35_capture_cs
             {
                 // Setting this first makes the frame handler, copybuf and predictbuf return early
                 // while the locks are disposed.
-                flag_closing = true;
                 flag_closing = true;
                 // Live capture stops, and taking rwLock waits for a frame still being judged; the
                 // exit below releases it again before the locks and the predictor are disposed.
@@ -638,7 +636,6 @@ namespace ic35_capture_cs
                 }
                 cancellationTokenSource?.Cancel();
                 closeforms();
-                cancellationTokenSource.Cancel();
                 rwLock.Dispose();
                 predictLock.Dispose();
                 resultLock.Dispose();
@@ -748,7 +745,7 @@ namespace ic35_capture_cs
                         numericUpDown_classthresholdvalue.Enabled = true;
                         comboBox_classthreshold.Enabled = true;
 
-                        Predictor.AisvCategoryInfo categoryInfo = new Predictor.AisvCategoryInfo();
+                        Predictor.AisvCategoryInfo categoryInfo;
                         //AISV_MODELTYPE_CLASSIFICATION				分類ラベルのカテゴリ情報
                         //AISV_MODELTYPE_OBJECTDETECTION			検出物体の分類ラベルのカテゴリ情報
                         //AISV_MODELTYPE_ORIENTEDOBJECTDETECTION	検出物体の分類ラベルのカテゴリ情報
