@@ -16,7 +16,7 @@ namespace Dravator.Tests
             return predict;
         }
 
-        [Fact] // job 19: devices and loading on them
+        [Fact]
         public void GetDevicesListsTheCpuAndLoadModelRefusesOtherIds()
         {
             using (var predict = new AisvinoPredictor())
@@ -81,7 +81,7 @@ namespace Dravator.Tests
             }
         }
 
-        [Fact] // jobs 15 to 17 on this wrapper
+        [Fact] // visualising, images and settings on this wrapper
         public void VisualizeImagesAndSettings()
         {
             using (var predict = Loaded("ObjectDetection", RedAndBlue))

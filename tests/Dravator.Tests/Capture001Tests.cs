@@ -68,7 +68,7 @@ namespace Dravator.Tests
             lock (Ui.Errors) Assert.Empty(Ui.Errors);
         }
 
-        [Fact] // job 1
+        [Fact]
         public void StartUpListsModelsSystemsAndCameras()
         {
             Ui.Models(("classification.ditox", Ui.Classification), ("other.ditir", "x"), ("notes.txt", "x"));
@@ -96,7 +96,7 @@ namespace Dravator.Tests
             Assert.True(Ui.WaitFor(() => form.IsDisposed || !form.Visible));
         }
 
-        [Fact] // job 2
+        [Fact]
         public void LoadModelShowsItsInfoAndClasses()
         {
             Ui.Models(("a.ditox", Ui.Classification), ("b.ditir", "x"), ("bad.ditox", "type=Nonsense\n"));
@@ -120,7 +120,7 @@ namespace Dravator.Tests
             Assert.Equal(0.3m, Math.Round(Ui.Get<NumericUpDown>(form, "numericUpDown_classthresholdvalue").Value, 2));
         }
 
-        [Fact] // job 3
+        [Fact]
         public void OpenRunsEveryFrameThroughTheModel()
         {
             Ui.Models(("classification.ditox", Ui.Classification), ("anomaly.ditox", "type=AnomalyDetection\ncategory=good,128,128,128,0\ncategory=flaw,255,0,0,0.05\n"));
@@ -176,7 +176,7 @@ namespace Dravator.Tests
             Assert.Equal("Mono8" == format || "Mono12" == format ? "Mono8" : format, (string)Device.RemoteNodeList["PixelFormat"].Value);
         }
 
-        [Fact] // job 4
+        [Fact]
         public void CloseStopsAndReleasesAndCanReopen()
         {
             Open();
@@ -203,7 +203,7 @@ namespace Dravator.Tests
             Assert.False(Ui.Held(Ui.Get<ReaderWriterLockSlim>(form, "rwLock")));
         }
 
-        [Fact] // job 5
+        [Fact]
         public void SaveWritesTheFrameByExtension()
         {
             Open();
@@ -221,7 +221,7 @@ namespace Dravator.Tests
             }
         }
 
-        [Theory] // job 6
+        [Theory]
         [InlineData("U3V")]
         [InlineData("GEV")]
         public void TriggerModeWaitsForSendTrigger(string camera)
@@ -245,7 +245,7 @@ namespace Dravator.Tests
             Assert.True(Ui.WaitFor(() => buffers.DeliveredCount > before + 3));
         }
 
-        [Fact] // job 7
+        [Fact]
         public void WhiteBalanceOnceOnACameraThatHasIt()
         {
             Open("GEV");
@@ -258,7 +258,7 @@ namespace Dravator.Tests
             Assert.False(Ui.Get<Button>(form, "button_whitebalance").Enabled);
         }
 
-        [Fact] // job 8
+        [Fact]
         public void CameraSettingsAreClampedAndReadBack()
         {
             Open();
@@ -294,7 +294,7 @@ namespace Dravator.Tests
             Assert.Equal((true, 2.0), ((bool)remote["LUTEnable"].Value, (double)remote["Gamma"].Value));
         }
 
-        [Fact] // job 9
+        [Fact]
         public void ChoosingAClassMakesItTheTargetAndSetsItsThreshold()
         {
             Open();
@@ -313,7 +313,7 @@ namespace Dravator.Tests
             Assert.True(Ui.WaitFor(() => Ui.Lines(results).Contains("[Classification] Result:OK [100%]")));
         }
 
-        [Fact] // job 10
+        [Fact]
         public void RightClickTogglesFitAndFpsCounts()
         {
             Open();
@@ -334,7 +334,7 @@ namespace Dravator.Tests
             Assert.True(Ui.WaitFor(() => double.Parse(Ui.Get<Label>(form, "label_fps").Text, System.Globalization.CultureInfo.InvariantCulture) > 5, 3000));
         }
 
-        [Fact] // job 11
+        [Fact]
         public void RemovingTheCameraClosesTheProgram()
         {
             Open();
@@ -345,7 +345,7 @@ namespace Dravator.Tests
             Assert.False(Device.IsOpen);
         }
 
-        [Fact] // job 12
+        [Fact]
         public void ClosingTheWindowReleasesEverything()
         {
             Open("GEV");

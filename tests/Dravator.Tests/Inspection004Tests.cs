@@ -49,7 +49,7 @@ namespace Dravator.Tests
             lock (Ui.Errors) Assert.Empty(Ui.Errors);
         }
 
-        [Fact] // job 20
+        [Fact]
         public void StartUpLoadsTheFirstModelAndGoesLive()
         {
             Ui.Models(("classification.ditox", Ui.Classification));
@@ -67,7 +67,7 @@ namespace Dravator.Tests
             Assert.True(Ui.WaitFor(() => form.IsDisposed || !form.Visible));
         }
 
-        [Theory] // jobs 21 and 22
+        [Theory]
         [InlineData(80, 200, 80, "OK [100%]", "OK")]
         [InlineData(220, 60, 80, "NG [100%]", "NG")]
         public void BrightFramesAreJudgedAndSaved(int r, int g, int b, string judgement, string folder)
@@ -101,7 +101,7 @@ namespace Dravator.Tests
             Assert.Equal("Predict processing time:", Ui.Get<Label>(form, "label_predicttime").Text);
         }
 
-        [Fact] // job 23
+        [Fact]
         public void StopAndStartLiveAgain()
         {
             Ui.Models(("classification.ditox", Ui.Classification));
@@ -122,7 +122,7 @@ namespace Dravator.Tests
             Assert.True(Ui.WaitFor(() => Judgement.Text == "OK [100%]"));
         }
 
-        [Fact] // jobs 23 and 25: refused before a model
+        [Fact] // refused before a model
         public void StartAndDeviceAreRefusedBeforeAModel()
         {
             Ui.Models(("only.ditir", "x"));
@@ -134,7 +134,7 @@ namespace Dravator.Tests
             Assert.True(Ui.Said("Please Load AI Model First"));
         }
 
-        [Fact] // job 24
+        [Fact]
         public void LoadAnotherModelTwice()
         {
             Ui.Models(("a.ditox", Ui.Classification), ("b.ditir", "x"), ("c.ditox", "type=ObjectDetection\ncategory=part,255,0,0,0.5\n"), ("d.ditox", "type=Nonsense\n"));
@@ -161,7 +161,7 @@ namespace Dravator.Tests
             Assert.True(Ui.WaitFor(() => Judgement.Text == "OK [100%]"));
         }
 
-        [Fact] // job 25
+        [Fact]
         public void DeviceAndPropertyDialogsSaveTheState()
         {
             Ui.Models(("classification.ditox", Ui.Classification));
@@ -184,7 +184,7 @@ namespace Dravator.Tests
             Assert.Contains("framerate=\"25\"", File.ReadAllText("lastDevice.xml"));
         }
 
-        [Fact] // job 26
+        [Fact]
         public void ChoosingAClassMakesItTheTargetAndSetsItsThreshold()
         {
             Ui.Models(("classification.ditox", Ui.Classification));
@@ -197,7 +197,7 @@ namespace Dravator.Tests
             Assert.Equal(0.8f, info.CategoryList[1].Threshold, 3);
         }
 
-        [Fact] // job 27
+        [Fact]
         public void ClosingStopsCleanly()
         {
             // many categories make each prediction slow

@@ -18,7 +18,7 @@ namespace Dravator.Tests
             return predict;
         }
 
-        [Fact] // job 13
+        [Fact]
         public void LoadModelReadsInfoAndCategories()
         {
             using (var predict = Loaded("ObjectDetection", PartsAndHoles))
@@ -54,7 +54,7 @@ namespace Dravator.Tests
             }
         }
 
-        [Fact] // job 14
+        [Fact]
         public void PredictFindsObjectsFromTheImage()
         {
             using (var predict = Loaded("ObjectDetection", PartsAndHoles))
@@ -118,7 +118,7 @@ namespace Dravator.Tests
             }
         }
 
-        [Fact] // job 15
+        [Fact]
         public void VisualizeResultDrawsOnACopy()
         {
             using (var predict = Loaded("Classification", "OK,0,255,0,0.5", "NG,255,0,0,0.5"))
@@ -138,7 +138,7 @@ namespace Dravator.Tests
             }
         }
 
-        [Theory] // job 16
+        [Theory]
         [InlineData(PixelFormat.Format8bppIndexed, 1)]
         [InlineData(PixelFormat.Format24bppRgb, 3)]
         [InlineData(PixelFormat.Format32bppArgb, 4)]
@@ -206,7 +206,7 @@ namespace Dravator.Tests
             }
         }
 
-        [Fact] // job 17
+        [Fact]
         public void ThresholdChangesLaterResults()
         {
             using (var predict = Loaded("Classification", "OK,0,255,0,0.5", "NG,255,0,0,0.5"))
@@ -260,7 +260,7 @@ namespace Dravator.Tests
             }
         }
 
-        [Fact] // job 18
+        [Fact]
         public void CheckDongleAnswersFalseWithoutADongle()
         {
             using (var predict = Loaded("Classification", "OK,0,255,0,0.5"))
